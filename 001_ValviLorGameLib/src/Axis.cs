@@ -78,11 +78,11 @@ namespace ValviLor.GameLib
             // The cast is unchecked against null; if no PerspectiveCamera service is registered,
             // camera stays null and Draw fails.
             this.camera = (PerspectiveCamera)Game.Services.GetService(typeof(PerspectiveCamera));
-            effect = new BasicEffect(screen, null);
+            effect = new BasicEffect(screen);
             effect.LightingEnabled = false;
             effect.VertexColorEnabled = true;
             
-            vdcl = new VertexDeclaration(screen, VertexPositionColor.VertexElements);
+            vdcl = new VertexDeclaration(VertexPositionColor.VertexDeclaration.GetVertexElements());
             this.FillVertexBuffer();
             base.LoadContent();
         }
@@ -201,18 +201,14 @@ namespace ValviLor.GameLib
             effect.Projection = camera.Projection;
             effect.World = Matrix.Identity;
 
-            screen.VertexDeclaration = vdcl;
-            screen.Vertices[0].SetSource(vb, 0, VertexPositionColor.SizeInBytes);
-            effect.Begin();
+            screen.SetVertexBuffer(vb);
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 // LineList takes two vertices per line, so vbl / 2 is the line count; with
                 // DrawNegative 28 vertices give 14 lines, without it 22 give 11.
                 screen.DrawPrimitives(PrimitiveType.LineList, 0, vbl / 2);
-                pass.End();
             }
-            effect.End();
 
             base.Draw(gameTime);
         }

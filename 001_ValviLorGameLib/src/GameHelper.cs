@@ -56,7 +56,7 @@ namespace ValviLor.GameLib
         public static void AddDefaultManagers(Game g)
         {
             //If the size is small we use small fonts.
-            if (g.GraphicsDevice.SmallScreen())
+            if (DrawHelper.SmallScreen(g.GraphicsDevice))
             {
                 // This overwrites the shared font names for the whole process, so it must run
                 // before any screen reads them.

@@ -490,7 +490,7 @@ namespace ValviLor.GameLib {
             // cleared once per reconnect. inx must be inside Notation.
             if (Focus == StackableScreen.BollFocus.Disconnected && prevFocus != Focus)
             {
-                Notation[inx] = GameHelper.PleaseReconnect(Game);
+                Notation[inx] = GameHelper.PleaseReconnect(Game, Controller);
                 notationTransition = 0;
                 // Restarts the cycle so the prompt shows after the blank periods. It does not wait
                 // out the current notation.

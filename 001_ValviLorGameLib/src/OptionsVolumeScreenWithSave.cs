@@ -83,11 +83,11 @@ namespace ValviLor.GameLib
             GuideManager gm = GameHelper.GetService<GuideManager>(Game.Services);
             if (gm != null)
             {
-                if (gm.GetStorageDevice() != null)
+                if (gm.GetStorageDevice(null) != null)
                 {
                     // Loads saved options only when a storage device is already chosen, so the
                     // volume screen starts from saved values.
-                    StandardGameOptions.LoadXml<OptionType>(Game);
+                    StandardGameOptions.LoadXml<OptionType>(Game, null);
                 }
             }
         }
@@ -152,11 +152,11 @@ namespace ValviLor.GameLib
                 {
                     if (gm != null)
                     {
-                        if (gm.GetStorageDevice() != null)
+                        if (gm.GetStorageDevice(null) != null)
                         {
                             // Saves only if a storage device was picked in the prompt; otherwise
                             // the settings last for this session only.
-                            volopt.SaveXml();
+                            volopt.SaveXml(null);
                         }
                     }
                 }

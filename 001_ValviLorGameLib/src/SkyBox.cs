@@ -117,10 +117,10 @@ namespace ValviLor.GameLib {
 			vps[i++] = new VertexPosition(p1);
 			vps[i++] = new VertexPosition(p5);
 
-			// Size is in bytes: 36 vertices times the position size.
-			vb = new VertexBuffer(screen, vps.Length * VertexPosition.SizeInBytes, BufferUsage.WriteOnly);
+			// One entry per vertex: 36 positions.
+			vb = new VertexBuffer(screen, typeof(VertexPosition), vps.Length, BufferUsage.WriteOnly);
 			vb.SetData<VertexPosition>(vps);
-			vdcl = new VertexDeclaration(screen, VertexPosition.VertexElements);
+			vdcl = new VertexDeclaration(VertexPosition.VertexElements);
 		}
 
 		protected override void UnloadContent() {
@@ -155,14 +155,14 @@ namespace ValviLor.GameLib {
 		public override void Draw(GameTime gameTime) {
 			// Depth writes and culling are saved here and restored after drawing so later
 			// components see the render state unchanged.
-			bool _initialDepthBufferState = screen.RenderState.DepthBufferWriteEnable;
-			CullMode _initialCullMode = screen.RenderState.CullMode;
+			DepthStencilState _initialDepthBufferState = screen.DepthStencilState;
+			RasterizerState _initialCullMode = screen.RasterizerState;
 			// With no depth writes the sky leaves the depth buffer alone, so geometry drawn later
 			// is never hidden behind it.
-			screen.RenderState.DepthBufferWriteEnable = false;
+			screen.DepthStencilState = DepthStencilState.DepthRead;
 			// The camera sits inside the cube and sees back faces, so culling is turned off
 			// instead of depending on winding.
-			screen.RenderState.CullMode = CullMode.None;
+			screen.RasterizerState = RasterizerState.CullNone;
 
 			// Technique and parameter names must match the effect file exactly, or the indexer
 			// finds nothing.
@@ -171,19 +171,15 @@ namespace ValviLor.GameLib {
 			effect.Parameters["View"].SetValue(View);
 			effect.Parameters["Projection"].SetValue(Projection);
 			effect.Parameters["CubeTexture"].SetValue(texture);
-			effect.Begin();
 			foreach (EffectPass _pass in effect.CurrentTechnique.Passes) {
-				_pass.Begin();
-				screen.VertexDeclaration = vdcl;
-				screen.Vertices[0].SetSource(vb, 0, VertexPosition.SizeInBytes);
+				_pass.Apply();
+				screen.SetVertexBuffer(vb);
 				// 12 triangles matches the 36 vertices in the buffer.
 				screen.DrawPrimitives(PrimitiveType.TriangleList, 0, 12);
-				_pass.End();
 			}
-			effect.End();
 
-			screen.RenderState.CullMode = _initialCullMode;
-			screen.RenderState.DepthBufferWriteEnable = _initialDepthBufferState;
+			screen.RasterizerState = _initialCullMode;
+			screen.DepthStencilState = _initialDepthBufferState;
 			base.Draw(gameTime);
 		}
 	}

@@ -139,7 +139,7 @@ namespace ValviLor.GameLib
             {
                 // With no connected controller, neither keys nor buttons can end the screen; only
                 // the timeout below can set AllDone.
-                Disconnected = !im.IsConnected();
+                Disconnected = !im.IsConnected(null);
                 if (!Disconnected)
                 {
                     if ((im.IsNewKeyPress(Keys.Enter)) || (im.IsNewKeyPress(Keys.Space)))
@@ -173,7 +173,7 @@ namespace ValviLor.GameLib
             if ((BeforeSong < elapsed) && !playing && (ss != null) && (am != null))
             {
                 playing = true;
-                am.PlayFX(ss, 1f);
+                am.PlayFX(ss, 1f, 0f);
             }
 
         }

@@ -7,7 +7,7 @@ namespace ValviLor.GameLib
     /// <summary>
     /// Vertex with position
     /// </summary>
-    public struct VertexPosition
+    public struct VertexPosition : IVertexType
     {
         public Vector3 Position;
 
@@ -20,12 +20,13 @@ namespace ValviLor.GameLib
         /// A single Vector3 position in stream 0 at offset 0, with usage index 0.
         /// </summary>
         public static readonly VertexElement[] VertexElements = new[] {
-                new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default,
-                        VertexElementUsage.Position, 0)
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0)
             };
         /// <summary>
         /// 12 bytes, which must match the struct's one Vector3 field.
         /// </summary>
         public static readonly int SizeInBytes = sizeof(float) * 3;
+
+        VertexDeclaration IVertexType.VertexDeclaration { get { return new VertexDeclaration(VertexElements); } }
     }
 }

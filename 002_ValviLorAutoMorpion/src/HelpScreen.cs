@@ -157,10 +157,10 @@ namespace ValviLor.AutoMorpion
 		public override void Update(GameTime gameTime)
 		{
 			base.Update(gameTime);
-			if (Focus != BollFocus.Visible) return;
+			if (Focus != BollFocus.Mine) return;
 
 			// select left/right/cancel
-			if ((Input == UIInput.Next) || (Input == UIInput.Next2))
+			if ((Input == UIInput.Right) || (Input == UIInput.Accept))
 			{
 				// Stops at the last page instead of wrapping; the same holds at page 0 when going
 				// back.
@@ -173,7 +173,7 @@ namespace ValviLor.AutoMorpion
 					CrossFade = 0f;
 				}
 			}
-			if (Input == UIInput.Previous)
+			if (Input == UIInput.Left)
 			{
 				if (0 < PageInx)
 				{
@@ -183,7 +183,7 @@ namespace ValviLor.AutoMorpion
 					CrossFade = 0f;
 				}
 			}
-			if ((Input == UIInput.Help) || (Input == UIInput.Cancel))
+			if ((Input == UIInput.Back) || (Input == UIInput.Cancel))
 			{
 				Sounds.PlayCancel();
 				Leave();

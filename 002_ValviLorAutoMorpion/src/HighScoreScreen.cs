@@ -86,7 +86,7 @@ namespace ValviLor.AutoMorpion
         {
             base.Update(gameTime);
 
-            if (Focus != BollFocus.Top) return;
+            if (Focus != BollFocus.Mine) return;
 
             if (0 < frame)
             {
@@ -101,9 +101,9 @@ namespace ValviLor.AutoMorpion
             }
 
             // X clears every stored high score, then leaves like Accept and Cancel.
-            if (Input == UIInput.X) hs.DeleteAll();
+            if (Input == UIInput.Blue) hs.DeleteAll();
 
-            if (Input == UIInput.X || Input == UIInput.Accept || Input == UIInput.Cancel) Leave();
+            if (Input == UIInput.Blue || Input == UIInput.Accept || Input == UIInput.Cancel) Leave();
         }
     }
 }

@@ -102,8 +102,8 @@ namespace ValviLor.AutoMorpion
 
         private void action(object sender, PlayerIndexEventArgs e, PlayHost.SaveStruct entry)
         {
-            // RightTrigger deletes the save; any other button loads it.
-            if (e.Button == UIInput.RightTrigger)
+            // Yellow deletes the save; any other button loads it.
+            if (e.Button == UIInput.Yellow)
             {
                 using (StorageContainer sc = gm.OpenSC(e.PlayerIndex, LoadSave.ContainerName))
                 {

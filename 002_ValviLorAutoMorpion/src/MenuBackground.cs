@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using ValviLor.GameLib;
 using ValviLor.GameLib.Config;
-using PDGame;
 
 namespace ValviLor.AutoMorpion
 {

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Storage;
 using ValviLor.GameLib;
 using ValviLor.GameLib.Config;
 using ValviLor.GameLib.Managers;
-using PDGame;
 
 namespace ValviLor.AutoMorpion
 {
@@ -120,7 +119,7 @@ namespace ValviLor.AutoMorpion
             base.Update(gameTime);
             // Does nothing until focused, so saving waits until the storage selection has
             // finished.
-            if (Focus != BollFocus.Focused)
+            if (Focus != BollFocus.Mine)
                 return;
             GuideManager gm = GameHelper.GetService<GuideManager>(Game.Services);
             if (gm != null)

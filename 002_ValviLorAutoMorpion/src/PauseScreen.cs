@@ -55,7 +55,7 @@ namespace ValviLor.AutoMorpion
 						GameLibText.PromptSaveGameStorage ) );
 				if( Guide.IsTrialMode ) Game.Components.Add( new StandardPurchaseScreen( Game ) );
 			} );
-			AddMME_Help( ( g, p ) => Game.Components.Add( new HelpScreen( g ) ) );
+			AddMME_Help( ( g, p ) => Game.Components.Add( new HelpScreen( g, false ) ) );
 			AddMME_Options( ( g, p ) =>
 			{
 				Game.Components.Add( new OptionsScreen( g ) );
@@ -104,7 +104,7 @@ namespace ValviLor.AutoMorpion
 						MessageScreen ns = new MessageScreen( Game )
 						{
 							Message = Texts.NewPersonalBest,
-							TextColor = Color.Lerp( Config.UIColor.Secondary, Color.White, 0.7f ),
+							TextColor = Color.Lerp( GameLib.Config.UIColor.Secondary, Color.White, 0.7f ),
 							Timeout = 6.5f
 						};
 						// Stops the fanfare when the message leaves early, so it does not keep
@@ -121,7 +121,7 @@ namespace ValviLor.AutoMorpion
 						MessageScreen ns = new MessageScreen( Game )
 						{
 							Message = Texts.NewHighScore,
-							TextColor = Color.Lerp( Config.UIColor.Primary, Color.White, 0.7f ),
+							TextColor = Color.Lerp( GameLib.Config.UIColor.Primary, Color.White, 0.7f ),
 							Timeout = 13.5f
 						};
 						ns.OnLeave += ( ) =>
@@ -143,7 +143,7 @@ namespace ValviLor.AutoMorpion
 			if( hs == null )
 			{
 				Viewport vp = GraphicsDevice.Viewport;
-				SpriteFont sf = Game.Content.Load<SpriteFont>( Config.UIFontName.ErrorMsg );
+				SpriteFont sf = Game.Content.Load<SpriteFont>( GameLib.Config.UIFontName.ErrorMsg );
 				SpriteBatch sb = new SpriteBatch( GraphicsDevice );
 				Texture2D gradient = Game.Content.Load<Texture2D>( "UtilityImages/Gradient" );
 				Texture2D whitepixel = Game.Content.Load<Texture2D>( "UtilityImages/WhitePixel" );

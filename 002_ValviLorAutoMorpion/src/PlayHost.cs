@@ -475,7 +475,7 @@ namespace ValviLor.AutoMorpion
                 prevGTTRT = gameTime.TotalRealTime.TotalSeconds;
                 // The game clock runs only while moves remain, after the opening animation, and
                 // while this player's input is active.
-                if (0 < Legal.Count && GetInputState() != InputState.Initial && PlayScreen.MInput.LIZQ <= screen.Input)
+                if (0 < Legal.Count && GetInputState() != InputState.Initial && PlayScreen.MInput.Idle <= screen.Input)
                     SecondsGameTime += (float)seconds;
                 stateSinceLastChange += (float)seconds;
                 if (GetInputState() == InputState.Initial && Config.TimeInitialMovesAnimInterval * (InitialMoveTotalCount+2) < stateSinceLastChange)
@@ -508,7 +508,7 @@ namespace ValviLor.AutoMorpion
             if (GetInputState() == InputState.Initial) 
                 return;
  
-            if (GetInputState() == InputState.NotMe && (int)PlayScreen.MInput.LIZQ <= (int)screen.Input)
+            if (GetInputState() == InputState.NotMe && (int)PlayScreen.MInput.Idle <= (int)screen.Input)
             {
                     SetInputState(InputState.Move);
             }
@@ -522,7 +522,7 @@ namespace ValviLor.AutoMorpion
                 }
 
             }
-            if (screen.Input < PlayScreen.MInput.LIZQ) {
+            if (screen.Input < PlayScreen.MInput.Idle) {
                 if (GetInputState() != InputState.NotMe) 
                     SetInputState(InputState.NotMe);
                 return;
@@ -575,7 +575,7 @@ namespace ValviLor.AutoMorpion
                 if (TargetMax.Y <= Target.Y) { am.PlayCue(TargetNoLegal); return; }
                 ++Target.Y;
             }
-            if (PlayScreen.MInput.A0 <= screen.Input && screen.Input <= PlayScreen.MInput.A3)
+            if (PlayScreen.MInput.Up <= screen.Input && screen.Input <= PlayScreen.MInput.Right)
             {
                 if (GetInputState() == InputState.Fire)
                 {
@@ -654,7 +654,7 @@ namespace ValviLor.AutoMorpion
             }
             if (screen.Input == PlayScreen.MInput.Pause)
             {
-                Game.Components.Add(new PauseScreen(Game));
+                Game.Components.Add(new PauseScreen(Game, null));
             }
             if (screen.Input == PlayScreen.MInput.Debug)
             {

@@ -199,7 +199,7 @@ namespace ValviLor.AutoMorpion {
 			base.Update(gameTime);
 
 			// If not focusing this screen, pass the focus state on as the input
-			if(Focus != BollFocus.yes) {
+			if(Focus != BollFocus.Mine) {
 				// The focus state is cast straight into MInput, so the first members of both enums
 				// must stay in the same order.
 				Input = (MInput)Focus;
@@ -291,7 +291,7 @@ namespace ValviLor.AutoMorpion {
 			// Once the initial-moves phase is over, the count jumps straight to the full total;
 			// the animation only runs during that phase, or if fewer than two crosses have been
 			// shown.
-			if(host.GetInputState() != PlayHost.InputState.InitialMoves && InitialMovesAnimCount < 2) {
+			if(host.GetInputState() != PlayHost.InputState.Initial && InitialMovesAnimCount < 2) {
 				PlayHost service = GameLib.GameHelper.GetService<PlayHost>(Game.Services);
 				InitialMovesAnimCount = service.InitialMoveTotalCount;
 				return;
@@ -509,7 +509,7 @@ namespace ValviLor.AutoMorpion {
 
 		void DrawHud(GameTime gameTime) {
 			// fade hud once movement starts
-			if(host.GetInputState() != PlayHost.InputState.InitialMoves)
+			if(host.GetInputState() != PlayHost.InputState.Initial)
 				HudFadeOnTime += (float)gameTime.ElapsedGameTime.TotalSeconds; 
 
 			// fade screen if no more moves

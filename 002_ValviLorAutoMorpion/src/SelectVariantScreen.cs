@@ -89,7 +89,7 @@ namespace ValviLor.AutoMorpion
 
             // Checked once, on the first update with this screen on top, after the sign-in prompt
             // added above it has closed; a player who is still not signed in leaves.
-            if (firstLoop && this.Focus == BollFocus.Top)
+            if (firstLoop && this.Focus == BollFocus.Mine)
             {
                 firstLoop = false;
                 var gm = GameHelper.GetService<GuideManager>(Game.Services);
@@ -104,15 +104,15 @@ namespace ValviLor.AutoMorpion
                 }
             }
 
-            // A caught error while stopped leaves at once, skipping the input handling below.
-            if (this.Focus == BollFocus.Stopped && DrawAction == ScreenAction.CatchError)
+            // Losing the pad while shown leaves at once, skipping the input handling below.
+            if (this.Focus == BollFocus.Disconnected && DrawAction == ScreenAction.Draw)
             {
                 Sounds.PlayError();
                 Leave();
                 return;
             }
 
-            if (Input == UIInput.Cancel || Input == UIInput.Exit)
+            if (Input == UIInput.Cancel || Input == UIInput.Back)
             {
                 Sounds.PlayCancel();
                 Leave();

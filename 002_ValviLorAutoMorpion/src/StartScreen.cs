@@ -160,7 +160,7 @@ namespace ValviLor.AutoMorpion
                     );
             }
 
-            string copyright = Config.StandardGameOptions.Copyright;
+            string copyright = StandardGameOptions.Copyright;
 
             vs = acFont.MeasureString(copyright) / 2;
 

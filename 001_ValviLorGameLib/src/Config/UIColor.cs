@@ -4,6 +4,7 @@
 //-----------------------------------------------------------------------------
 #endregion
 
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace ValviLor.GameLib.Config
