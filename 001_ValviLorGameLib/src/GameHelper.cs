@@ -215,7 +215,7 @@ namespace ValviLor.GameLib
             // The crash game sets up its own device at 1280x720 and loads its font from the
             // Content folder; that font asset must exist or the crash screen itself fails.
             GraphicsDeviceManager gdm = new GraphicsDeviceManager(this);
-            gdm.PreferMultiSampling = true;
+            gdm.PreferMultiSampling = false;
             gdm.PreferredBackBufferHeight = 720;
             gdm.PreferredBackBufferWidth = 1280;
             this.Content.RootDirectory = "Content";

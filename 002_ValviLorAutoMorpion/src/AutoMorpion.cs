@@ -26,7 +26,7 @@ namespace ValviLor.AutoMorpion
             graphics = new GraphicsDeviceManager(this);
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
-            graphics.PreferMultiSampling = true;
+            graphics.PreferMultiSampling = false;
             graphics.ApplyChanges();
             Content.RootDirectory = "Content";
             StandardGameOptions.GameName = "AutoMorpion";
