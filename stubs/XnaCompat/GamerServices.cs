@@ -63,11 +63,27 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
     }
 
+    // Pumps the stand-in pad: it is attached at Initialize and follows the keyboard every frame,
+    // before the game's InputManager reads the pads.
     public class GamerServicesComponent : GameComponent
     {
         public GamerServicesComponent(Game game)
             : base(game)
         {
+        }
+
+        public VirtualGamePad Pad { get; } = new VirtualGamePad();
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            Pad.Attach();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            base.Update(gameTime);
+            Pad.Follow(Keyboard.GetState());
         }
     }
 
