@@ -46,6 +46,16 @@ namespace ValviLor.GameLib
             DrawHelper.LoadTextures(Game.Content);
         }
 
+        /// <summary>
+        /// A disposed slider also leaves the game's components, so it is drawn no more.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                Game.Components.Remove(this);
+            base.Dispose(disposing);
+        }
+
         public override void Draw(GameTime gameTime)
         {
             base.Draw(gameTime);

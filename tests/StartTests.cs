@@ -1,0 +1,23 @@
+using Xunit;
+
+namespace AutoMorpion.Tests
+{
+    [Collection("Game")]
+    public class StartTests
+    {
+        readonly GameRun run;
+
+        public StartTests(GameRun run)
+        {
+            this.run = run;
+        }
+
+        [Fact]
+        public void TheGameReachesTheMainMenuWithTheStandInPad()
+        {
+            Assert.False(run.Seen.ContainsKey("TimedOut"));
+            Assert.True((bool)run.Seen["PadConnected"]);
+            Assert.True((bool)run.Seen["MainMenu"]);
+        }
+    }
+}
