@@ -333,7 +333,12 @@ namespace ValviLor.AutoMorpion
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            if (disposing) GameHelper.RemoveService(Game.Services, typeof(PlayHost), this);
+            if (disposing)
+            {
+                GameHelper.RemoveService(Game.Services, typeof(PlayHost), this);
+                // XNA's Dispose took a component out of the game; MonoGame's leaves it running.
+                Game.Components.Remove(this);
+            }
         }
 
         void CalcLegalMoves()

@@ -153,6 +153,7 @@ namespace ValviLor.AutoMorpion {
 				GameLib.GameHelper.GetService<GameLib.Managers.ControllerDisconnectManager>(Game.Services);
 			CDM.Enabled = true;
 			CDM.SetWatch(Controller.Value, true);
+			CDM.OnControllerDisconnected += OnCDM;
 		}
 
 		void OnCDM(object sender, GameLib.Managers.ControllerDisconnectManager.ControllerDisconnectEventArgs e)
@@ -185,8 +186,6 @@ namespace ValviLor.AutoMorpion {
 		#region Update
 
 		public override void Update(GameTime gameTime) {
-			base.Update(gameTime);			
-			
 			isRunningSlowly = gameTime.IsRunningSlowly;
 			
 			UpdateInitialMoves(gameTime);
@@ -236,6 +235,8 @@ namespace ValviLor.AutoMorpion {
 				Input = MInput.Pause;
 			else if(im.IsNewButtonPress(Buttons.Y, Controller, out playerIndex))
 				Input = MInput.Hint;
+			else if(im.IsNewButtonPress(Buttons.LeftStick, Controller, out playerIndex))
+				Input = MInput.Debug;
 			}
 
 		private void UpdateScroll(GameTime gameTime) 
