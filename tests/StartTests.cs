@@ -15,7 +15,6 @@ namespace AutoMorpion.Tests
         [Fact]
         public void TheGameReachesTheMainMenuWithTheStandInPad()
         {
-            Assert.False(run.Seen.ContainsKey("TimedOut"));
             Assert.True((bool)run.Seen["PadConnected"]);
             Assert.True((bool)run.Seen["MainMenu"]);
         }

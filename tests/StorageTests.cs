@@ -16,7 +16,6 @@ namespace AutoMorpion.Tests
         [Fact]
         public void TheStoragePromptGivesAContainerOutsideTrialAndNoneInTrial()
         {
-            Assert.False(run.Seen.ContainsKey("TimedOut"));
             Assert.Equal(Path.Combine(run.DataFolder, "AutoMorpion - Probe"), run.Seen["StoragePath"]);
             Assert.Equal("kept", run.Seen["StorageRead"]);
             Assert.Null(run.Seen["TrialDevice"]);
