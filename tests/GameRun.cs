@@ -85,6 +85,17 @@ namespace AutoMorpion.Tests
                 Seen["StorageRead"] = File.ReadAllText(Path.Combine(sc.Path, "probe.txt"));
             }
 
+            // HighScore ranks games of a variant: best of anyone, personal best, the caps.
+            var hs = Service<HighScore>();
+            hs.Scores = null;
+            Func<string, int, long, HighScore.NewHighScore> rank = (tag, moves, id) => hs.Update(new PlayHost.SaveStruct
+                { GamerTag = tag, MoveCount = moves, GameID = id, GameVariant = PlayHost.GameVariant.T5 });
+            Seen["Ranks"] = new[] { rank("me", 10, 1), rank("me", 9, 2), rank("you", 12, 3), rank("me", 11, 4), rank("me", 8, 5) };
+            for (int id = 10; id < 17; id++) rank("you", 20, id);
+            rank("me", 13, 20);
+            Seen["RankedIds"] = hs.Scores.Select(e => e.GameID).OrderBy(id => id).ToArray();
+            hs.Scores = null;
+
             Guide.SimulateTrialMode = true;
             gm.ClearStorageDeviceAll();
             bool closed = false;
