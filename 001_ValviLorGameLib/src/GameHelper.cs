@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
@@ -42,6 +43,11 @@ namespace ValviLor.GameLib
                 {
                     // The crash screen runs as a second Game after the first has been disposed by
                     // the using block; an exception thrown here is not caught.
+                    // MonoGame deletes a disposed game's GL context at the next game's first frame,
+                    // when SDL has restarted and that context is already gone; the stale delete
+                    // is dropped so the crash screen can draw.
+                    var stale = typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static);
+                    ((System.Collections.Generic.List<IntPtr>)stale.GetValue(null)).Clear();
                     using (var g = new CrashDumpGame(e))
                         g.Run();
                 }
