@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using ValviLor.AutoMorpion;
 using ValviLor.GameLib;
+using ValviLor.GameLib.Config;
 using ValviLor.GameLib.Managers;
 using Xunit;
 
@@ -24,6 +26,7 @@ namespace AutoMorpion.Tests
     public class GameRun
     {
         public readonly Dictionary<string, object> Seen = new Dictionary<string, object>();
+        public readonly List<string> Messages = new List<string>();
         public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "automorpion-tests-" + Environment.ProcessId);
 
         Game game;
@@ -37,6 +40,7 @@ namespace AutoMorpion.Tests
             using (game = new ValviLor.AutoMorpion.AutoMorpion())
             {
                 game.Components.Add(new Script(this, Steps().GetEnumerator()));
+                game.Exiting += (sender, e) => Seen["ExitedOnQuit"] = Seen.ContainsKey("QuitPressed") && !Seen.ContainsKey("TimedOut");
                 game.Run();
             }
             foreach (var kv in Seen) Console.WriteLine("seen " + kv.Key + " = " + kv.Value);
@@ -61,6 +65,8 @@ namespace AutoMorpion.Tests
             foreach (var step in StartSteps()) yield return step;
             foreach (var step in StorageSteps()) yield return step;
             foreach (var step in PlaySteps()) yield return step;
+            foreach (var step in SaveLoadSteps()) yield return step;
+            foreach (var step in MenuSteps()) yield return step;
         }
 
         IEnumerable<Func<bool>> StartSteps()
@@ -159,6 +165,15 @@ namespace AutoMorpion.Tests
             frames = 0;
             yield return () => ++frames > 30;
             Seen["ClockWhilePaused"] = host.SecondsGameTime - clock;
+            // Save Game in trial: the game's refusal and the purchase offer.
+            foreach (var step in Select("PauseScreen", 1)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("StandardPurchaseScreen") != null;
+            foreach (var step in Press(Keys.None, Keys.Y)) yield return step;
+            yield return () => Messages.Contains(GameLibText.SaveNoTrial);
+            Seen["TrialSaveRefused"] = true;
+            foreach (var step in Press(Keys.None, Keys.B)) yield return step;
+            yield return () => Find<MessageScreen>() == null && Find<GameComponent>("StorageScreen") == null;
             foreach (var step in Press(Keys.B)) yield return step;
             yield return () => Find<MenuScreen>("PauseScreen") == null;
 
@@ -186,6 +201,141 @@ namespace AutoMorpion.Tests
             foreach (var step in Press(Keys.Y)) yield return step;
             yield return () => Find<MenuScreen>("MainMenu") != null && Service<PlayHost>() == null;
             Seen["GameOverToMenu"] = true;
+        }
+
+        /// <summary>
+        /// With trial off (the test's own call): a game is saved from the pause menu, listed,
+        /// loaded and deleted from Load Game, and a damaged save is dropped.
+        /// </summary>
+        IEnumerable<Func<bool>> SaveLoadSteps()
+        {
+            Guide.SimulateTrialMode = false;
+            string folder = Path.Combine(DataFolder, "AutoMorpion - Saved Games");
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<UIScreen>("SelectVariantScreen") != null && Find<GameComponent>("SignInScreen") == null;
+            foreach (var step in Press(Keys.None, Keys.A)) yield return step;
+            yield return () => Service<PlayHost>() != null && Service<PlayHost>().GetInputState() == PlayHost.InputState.Aim;
+            var host = Service<PlayHost>();
+            var legal = host.Legal[0];
+            foreach (var step in MoveTarget(host, legal.Location)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            foreach (var step in Press(Keys.Up)) yield return step;
+            long id = host.GameID;
+            foreach (var step in Press(Keys.Space)) yield return step;
+            foreach (var step in Select("PauseScreen", 1)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Messages.Contains(GameLibText.SaveSuccess);
+            Seen["SavedFiles"] = Directory.GetFiles(folder).Select(Path.GetFileName).ToArray();
+            Seen["SavedId"] = id;
+
+            // Quit to the main menu and load the game back.
+            yield return () => Find<MessageScreen>() == null;
+            foreach (var step in Select("PauseScreen", 4)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("MainMenu") != null && Service<PlayHost>() == null;
+            foreach (var step in Select("MainMenu", 1)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("LoadScreen") != null;
+            foreach (var step in Press(Keys.None, Keys.A)) yield return step;
+            yield return () => Service<PlayHost>() != null;
+            Seen["LoadedMoves"] = Service<PlayHost>().Moves.Count;
+            Seen["LoadedId"] = Service<PlayHost>().GameID;
+
+            // Back to the menu: Y on the listed save deletes it; a damaged save is dropped and the
+            // list is then empty.
+            File.WriteAllText(Path.Combine(folder, "SG1.xml"), "not a saved game");
+            foreach (var step in Press(Keys.None, Keys.Space)) yield return step;
+            foreach (var step in Select("PauseScreen", 4)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("MainMenu") != null && Service<PlayHost>() == null;
+            foreach (var step in Select("MainMenu", 1)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("LoadScreen") != null;
+            Seen["DamagedKept"] = File.Exists(Path.Combine(folder, "SG1.xml"));
+            foreach (var step in Press(Keys.None, Keys.Y)) yield return step;
+            yield return () => Find<MenuScreen>("LoadScreen") == null;
+            Seen["FilesAfterDelete"] = Directory.GetFiles(folder).Length;
+            yield return () => Focused("MessageScreen");
+            Seen["NoGamesMessage"] = Find<MessageScreen>().Message;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Focused("MainMenu");
+        }
+
+        /// <summary>
+        /// Still with trial off (the main menu was rebuilt without Buy): the high score table and its clearing, the options' volume and
+        /// storage device, then Cancel on the main menu ends the game.
+        /// </summary>
+        IEnumerable<Func<bool>> MenuSteps()
+        {
+            yield return () => Find<MessageScreen>() == null;
+            var hs = Service<HighScore>();
+            hs.Load();
+            hs.Update(new PlayHost.SaveStruct { GamerTag = "me", MoveCount = 30, SecondsGame = 95, GameID = 7, GameVariant = PlayHost.GameVariant.D5 });
+            hs.Save();
+            foreach (var step in Select("MainMenu", 4)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("HighScoreScreen") != null && Find<GameComponent>("StorageScreen") == null;
+            int frames = 0;
+            yield return () => ++frames > 20;
+            Seen["HighScoreRows"] = hs.AsStrings();
+            foreach (var step in Press(Keys.X)) yield return step;
+            yield return () => Find<MenuScreen>("HighScoreScreen") == null;
+            hs.Load();
+            Seen["ScoresAfterClear"] = hs.Scores;
+
+            // Options: Volume, one step right on the effects, Accept; the options are saved.
+            string options = Path.Combine(DataFolder, "AutoMorpion - Options and High Scores", "SavedOptions.xml");
+            foreach (var step in Select("MainMenu", 3)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("OptionsScreen") != null;
+            var sgo = Service<StandardGameOptions>();
+            float fx = sgo.FXVolume;
+            foreach (var step in Press(Keys.None, Keys.A)) yield return step;
+            yield return () => Find<UIScreen>("OptionsVolumeScreen") != null;
+            foreach (var step in Press(Keys.None, Keys.Right)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<GameComponent>("OptionsVolumeScreenWithSave`1") == null;
+            Seen["FxStep"] = sgo.FXVolume - fx;
+            Seen["OptionsSaved"] = File.Exists(options);
+
+            // Storage Device: a new device is chosen and the scores and options are written again.
+            File.Delete(options);
+            foreach (var step in Select("OptionsScreen", 1)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("SaveAfterChange") == null && Find<GameComponent>("StorageScreen") == null;
+            frames = 0;
+            yield return () => ++frames > 10;
+            Seen["OptionsSavedAgain"] = File.Exists(options);
+            foreach (var step in Select("OptionsScreen", 2)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("OptionsScreen") == null;
+
+            // Cancel on the main menu quits.
+            foreach (var step in Press(Keys.None, Keys.B)) yield return step;
+            Seen["QuitPressed"] = true;
+            yield return () => false;
+        }
+
+        /// <summary>
+        /// True while the named screen holds the input focus.
+        /// </summary>
+        bool Focused(string name)
+        {
+            var screen = game.Components.OfType<StackableBoll>().FirstOrDefault(c => c.GetType().Name == name);
+            return screen != null && "Mine" == typeof(StackableBoll).GetProperty("Focus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen).ToString();
+        }
+
+        /// <summary>
+        /// Moves a menu's selection to an entry with the pad, as a user reading the screen would.
+        /// </summary>
+        IEnumerable<Func<bool>> Select(string menu, int entry)
+        {
+            var selected = typeof(MenuScreen).GetField("selectedEntry", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<int> at = () => (int)selected.GetValue(Find<MenuScreen>(menu));
+            yield return () => Find<MenuScreen>(menu) != null;
+            yield return () => Focused(menu);
+            for (int tries = 0; at() != entry && tries < 10; tries++)
+                foreach (var step in Press(Keys.None, at() < entry ? Keys.Down : Keys.Up)) yield return step;
         }
 
         IEnumerable<Func<bool>> MoveTarget(PlayHost host, Point to)
@@ -231,6 +381,8 @@ namespace AutoMorpion.Tests
 
             public override void Update(GameTime gameTime)
             {
+                foreach (var message in Game.Components.OfType<MessageScreen>())
+                    if (message.Message != null && !run.Messages.Contains(message.Message)) run.Messages.Add(message.Message);
                 var pad = run.Service<GamerServicesComponent>().Pad;
                 pad.Follow(new KeyboardState(run.held));
                 if (started < 0) started = gameTime.TotalGameTime.TotalSeconds;
