@@ -310,6 +310,21 @@ namespace AutoMorpion.Tests
             foreach (var step in Press(Keys.A)) yield return step;
             yield return () => Find<MenuScreen>("OptionsScreen") == null;
 
+            // Help from the main menu: the first page, Right and Left page, B leaves.
+            foreach (var step in Select("MainMenu", 2)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Focused("HelpScreen");
+            var page = Find<UIScreen>("HelpScreen").GetType().GetField("PageInx", BindingFlags.NonPublic | BindingFlags.Instance);
+            var pages = new List<int> { (int)page.GetValue(Find<UIScreen>("HelpScreen")) };
+            foreach (var key in new[] { Keys.Right, Keys.Right, Keys.Left })
+            {
+                foreach (var step in Press(Keys.None, key)) yield return step;
+                pages.Add((int)page.GetValue(Find<UIScreen>("HelpScreen")));
+            }
+            Seen["HelpPages"] = pages.ToArray();
+            foreach (var step in Press(Keys.B)) yield return step;
+            yield return () => Find<UIScreen>("HelpScreen") == null;
+
             // Cancel on the main menu quits.
             foreach (var step in Press(Keys.None, Keys.B)) yield return step;
             Seen["QuitPressed"] = true;

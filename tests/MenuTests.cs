@@ -57,6 +57,12 @@ namespace AutoMorpion.Tests
         }
 
         [Fact]
+        public void HelpOpensOnItsFirstPageAndPagesForwardAndBack()
+        {
+            Assert.Equal(new[] { 0, 1, 2, 1 }, run.Seen["HelpPages"]);
+        }
+
+        [Fact]
         public void CancelOnTheMainMenuEndsTheGame()
         {
             Assert.True((bool)run.Seen["ExitedOnQuit"]);
