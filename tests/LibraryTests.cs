@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using ValviLor.GameLib;
+using Xunit;
+
+namespace AutoMorpion.Tests
+{
+    public class LibraryTests
+    {
+        [Fact]
+        public void ABuiltMazeIsConnectedItsDistancesAgreeAndTheWayLeadsToTheGoal()
+        {
+            var maze = new RectMaze(9, 7, false);
+            maze.SpecialRoom(4, 3, RectMaze.Modification.Blocked);
+            maze.Build(new Random(5));
+            var goal = new RectMaze.RoomInx(0, 0);
+            maze.CalcDistance(goal, false);
+            for (int x = 0; x < maze.Wide; x++)
+                for (int y = 0; y < maze.High; y++)
+                {
+                    var here = new RectMaze.RoomInx(x, y);
+                    if (x == 4 && y == 3)
+                    {
+                        Assert.False(maze.IsOpenTowards(x, y, RectMaze.Direction.North) || maze.IsOpenTowards(x, y, RectMaze.Direction.West)
+                            || maze.IsOpenTowards(x, y, RectMaze.Direction.East) || maze.IsOpenTowards(x, y, RectMaze.Direction.South));
+                        continue;
+                    }
+                    // Following the way home takes exactly the room's distance in steps.
+                    int steps = 0;
+                    RectMaze.RoomInx next;
+                    RectMaze.Direction dir;
+                    while (maze.TowardsGoal(here, out next, out dir))
+                    {
+                        Assert.Equal(maze[here].distance - 1, maze[next].distance);
+                        here = next;
+                        steps++;
+                    }
+                    Assert.Equal(goal, here);
+                    Assert.Equal(maze[x, y].distance, steps);
+                }
+            Assert.True(0 < maze.MaxDistance());
+
+            var text = new StringWriter();
+            maze.PrintMaze(text, false);
+            Assert.True(maze.High < text.ToString().Split('\n').Length);
+        }
+
+        [Fact]
+        public void TheCameraSeesWhatItLooksAtAndGivesBackItsLookAt()
+        {
+            using (var game = new Game())
+            {
+                var camera = new PerspectiveCamera(game);
+                camera.SetProjection(MathHelper.PiOver4, 0.1f, 100f, 16f / 9f);
+                camera.SetViewFromLookAt(new Vector3(0, 3, 10), new Vector3(0, 3, 0), Vector3.Up);
+                Vector3 position, up, heading, strafe;
+                camera.GetViewVectors(out position, out up, out heading, out strafe);
+                Assert.Equal(new Vector3(0, 3, 10), position);
+                Assert.Equal(Vector3.Forward, heading);
+                Assert.Equal(Vector3.Up, up);
+                Assert.Equal(Vector3.Right, strafe);
+                Assert.True(camera.CanSee(new Vector3(0, 3, 0)));
+                Assert.False(camera.CanSee(new Vector3(0, 3, 20)));
+                Assert.Same(camera, game.Services.GetService(typeof(PerspectiveCamera)));
+            }
+        }
+
+        [Fact]
+        public void MathHelpClampsAndRescales()
+        {
+            Assert.Equal(5, MathHelp.Clamp(9, 0, 5));
+            Assert.Equal(0, MathHelp.Clamp(-3, 0, 5));
+            Assert.Equal(0.25f, MathHelp.Rescale01(3, 2, 6));
+        }
+
+        [Fact]
+        public void CracklePointsKeepTheirDistance()
+        {
+            var crackle = new CrackleMaze();
+            crackle.FillPoints(6, 5, 0.2f, new Random(3));
+            for (int x = 0; x < crackle.Xs; x++)
+                for (int y = 0; y < crackle.Ys; y++)
+                    if (0 < x)
+                        Assert.True(0.2f <= Vector2.Distance(crackle.Points[x, y], crackle.Points[x - 1, y]) - 1e-4f);
+        }
+    }
+}
