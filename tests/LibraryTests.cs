@@ -67,6 +67,27 @@ namespace AutoMorpion.Tests
         }
 
         [Fact]
+        public void FutureActionsRunOnceTheirTimeHasCome()
+        {
+            using (var game = new Game())
+            {
+                var future = new ValviLor.GameLib.Managers.FutureManager(game);
+                var ran = new System.Collections.Generic.List<string>();
+                future.Add(2, (g, t) => ran.Add("second"));
+                future.Add(1, (g, t) => ran.Add("first"));
+                future.Add(1, (g, t) => ran.Add("first too"));
+                future.Update(new GameTime(TimeSpan.FromSeconds(0.5), TimeSpan.Zero));
+                Assert.Empty(ran);
+                Assert.Equal(1.0, future.NextEvent());
+                future.Update(new GameTime(TimeSpan.FromSeconds(1.5), TimeSpan.Zero));
+                Assert.Equal(new[] { "first", "first too" }, ran);
+                future.Update(new GameTime(TimeSpan.FromSeconds(3), TimeSpan.Zero));
+                Assert.Equal(new[] { "first", "first too", "second" }, ran);
+                Assert.Null(future.NextEvent());
+            }
+        }
+
+        [Fact]
         public void MathHelpClampsAndRescales()
         {
             Assert.Equal(5, MathHelp.Clamp(9, 0, 5));
