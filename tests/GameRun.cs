@@ -230,12 +230,7 @@ namespace AutoMorpion.Tests
 
             // Quit to the main menu and load the game back.
             yield return () => Find<MessageScreen>() == null;
-            foreach (var step in Select("PauseScreen", 4)) yield return step;
-            foreach (var step in Press(Keys.A)) yield return step;
-            yield return () => Find<MenuScreen>("MainMenu") != null && Service<PlayHost>() == null;
-            foreach (var step in Select("MainMenu", 1)) yield return step;
-            foreach (var step in Press(Keys.A)) yield return step;
-            yield return () => Find<MenuScreen>("LoadScreen") != null;
+            foreach (var step in QuitToLoadList()) yield return step;
             foreach (var step in Press(Keys.None, Keys.A)) yield return step;
             yield return () => Service<PlayHost>() != null;
             Seen["LoadedMoves"] = Service<PlayHost>().Moves.Count;
@@ -245,12 +240,7 @@ namespace AutoMorpion.Tests
             // list is then empty.
             File.WriteAllText(Path.Combine(folder, "SG1.xml"), "not a saved game");
             foreach (var step in Press(Keys.None, Keys.Space)) yield return step;
-            foreach (var step in Select("PauseScreen", 4)) yield return step;
-            foreach (var step in Press(Keys.A)) yield return step;
-            yield return () => Find<MenuScreen>("MainMenu") != null && Service<PlayHost>() == null;
-            foreach (var step in Select("MainMenu", 1)) yield return step;
-            foreach (var step in Press(Keys.A)) yield return step;
-            yield return () => Find<MenuScreen>("LoadScreen") != null;
+            foreach (var step in QuitToLoadList()) yield return step;
             Seen["DamagedKept"] = File.Exists(Path.Combine(folder, "SG1.xml"));
             foreach (var step in Press(Keys.None, Keys.Y)) yield return step;
             yield return () => Find<MenuScreen>("LoadScreen") == null;
@@ -259,6 +249,19 @@ namespace AutoMorpion.Tests
             Seen["NoGamesMessage"] = Find<MessageScreen>().Message;
             foreach (var step in Press(Keys.A)) yield return step;
             yield return () => Focused("MainMenu");
+        }
+
+        /// <summary>
+        /// From the pause menu: Quit to Main Menu, then Load Game, until the list of saves shows.
+        /// </summary>
+        IEnumerable<Func<bool>> QuitToLoadList()
+        {
+            foreach (var step in Select("PauseScreen", 4)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("MainMenu") != null && Service<PlayHost>() == null;
+            foreach (var step in Select("MainMenu", 1)) yield return step;
+            foreach (var step in Press(Keys.A)) yield return step;
+            yield return () => Find<MenuScreen>("LoadScreen") != null;
         }
 
         /// <summary>
