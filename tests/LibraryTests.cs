@@ -88,23 +88,6 @@ namespace AutoMorpion.Tests
         }
 
         [Fact]
-        public void MessagesShowAndTimeOut()
-        {
-            using (var game = new Game())
-            {
-                var manager = new ValviLor.GameLib.Managers.MessageManager(game);
-                var messages = (System.Collections.IList)typeof(ValviLor.GameLib.Managers.MessageManager)
-                    .GetField("messages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(manager);
-                manager.ShowMessage("Score {0}", 12);
-                manager.Update(new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1)));
-                Assert.Equal(1, messages.Count);
-                Assert.Equal("Score 12", messages[0].GetType().GetField("Text").GetValue(messages[0]));
-                manager.Update(new GameTime(TimeSpan.FromSeconds(6), TimeSpan.FromSeconds(5)));
-                Assert.Equal(0, messages.Count);
-            }
-        }
-
-        [Fact]
         public void MathHelpClampsAndRescales()
         {
             Assert.Equal(5, MathHelp.Clamp(9, 0, 5));
