@@ -117,10 +117,10 @@ namespace ValviLor.GameLib {
 			vps[i++] = new VertexPosition(p1);
 			vps[i++] = new VertexPosition(p5);
 
-			// One entry per vertex: 36 positions.
-			vb = new VertexBuffer(screen, typeof(VertexPosition), vps.Length, BufferUsage.WriteOnly);
-			vb.SetData<VertexPosition>(vps);
 			vdcl = new VertexDeclaration(VertexPosition.VertexElements);
+			// One entry per vertex: 36 positions.
+			vb = new VertexBuffer(screen, vdcl, vps.Length, BufferUsage.WriteOnly);
+			vb.SetData<VertexPosition>(vps);
 		}
 
 		protected override void UnloadContent() {

@@ -7,7 +7,7 @@ namespace ValviLor.GameLib
     /// <summary>
     /// Vertex with position
     /// </summary>
-    public struct VertexPosition : IVertexType
+    public struct VertexPosition
     {
         public Vector3 Position;
 
@@ -26,7 +26,5 @@ namespace ValviLor.GameLib
         /// 12 bytes, which must match the struct's one Vector3 field.
         /// </summary>
         public static readonly int SizeInBytes = sizeof(float) * 3;
-
-        VertexDeclaration IVertexType.VertexDeclaration { get { return new VertexDeclaration(VertexElements); } }
     }
 }
