@@ -112,6 +112,7 @@ namespace ValviLor.GameLib
                     }
                 } else {
                     AllDone = true;
+                    return;
                 }
             }
             // Collecting and resetting elapsed time after each step keeps a long action from
