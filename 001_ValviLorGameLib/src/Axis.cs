@@ -201,6 +201,10 @@ namespace ValviLor.GameLib
             effect.Projection = camera.Projection;
             effect.World = Matrix.Identity;
 
+            // A SpriteBatch leaves its blend and depth states on the device (XNA 3.1's SaveState
+            // put them back), so the lines set their own.
+            screen.BlendState = BlendState.Opaque;
+            screen.DepthStencilState = DepthStencilState.Default;
             screen.SetVertexBuffer(vb);
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
