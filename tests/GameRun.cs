@@ -66,6 +66,7 @@ namespace AutoMorpion.Tests
             foreach (var step in StorageSteps()) yield return step;
             foreach (var step in PlaySteps()) yield return step;
             foreach (var step in SaveLoadSteps()) yield return step;
+            foreach (var step in LibrarySteps()) yield return step;
             foreach (var step in MenuSteps()) yield return step;
         }
 
@@ -252,6 +253,159 @@ namespace AutoMorpion.Tests
         }
 
         /// <summary>
+        /// From the main menu, the library's parts that the game does not use itself, called as
+        /// another game would: vibration, explosions, messages, the axis and the menu transitions.
+        /// </summary>
+        IEnumerable<Func<bool>> LibrarySteps()
+        {
+            yield return () => Focused("MainMenu");
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+
+            // Two vibrations on the first pad add up on its motors; each ends after its duration.
+            var pad = Service<GamerServicesComponent>().Pad;
+            var vibration = Service<VibrationManager>();
+            vibration.AddVibration(PlayerIndex.One, 0.5f, 0.5f, 0.2f);
+            vibration.AddVibration(PlayerIndex.One, 0.2f, 0.3f, 0f);
+            var motors = new List<float[]>();
+            int frames = 0;
+            yield return () =>
+            {
+                frames++;
+                if (motors.Count == 0 || motors[^1][1] != pad.LeftMotor || motors[^1][2] != pad.RightMotor)
+                    motors.Add(new[] { frames, pad.LeftMotor, pad.RightMotor });
+                return frames > 60;
+            };
+            Seen["Motors"] = motors.ToArray();
+            // Disabling the manager stops the motors at once.
+            vibration.AddVibration(PlayerIndex.One, 10f, 1f, 1f);
+            yield return () => pad.LeftMotor > 0.9f;
+            vibration.Enabled = false;
+            Seen["MotorsWhenDisabled"] = pad.LeftMotor + pad.RightMotor;
+            vibration.Enabled = true;
+            vibration.ClearVibrations();
+
+            // An explosion of each size: its particles, its sound; each size dies at its own age.
+            var explosions = Service<ExplosionManager>();
+            var audio = Service<AudioManager>();
+            var sounds = typeof(AudioManager).GetField("framesSimultaneous", hidden);
+            var particles = (System.Collections.IList)typeof(ExplosionManager).GetField("Particles2D", hidden).GetValue(explosions);
+            int played = (int)sounds.GetValue(audio);
+            foreach (ExplosionManager.Size size in Enum.GetValues(typeof(ExplosionManager.Size)))
+                explosions.AddExplosion2D(new Vector2(640, 360), size);
+            Seen["ExplosionSounds"] = (int)sounds.GetValue(audio) - played;
+            Seen["BadSizeRefused"] = Assert.Throws<ArgumentException>(() => explosions.AddExplosion2D(Vector2.Zero, (ExplosionManager.Size)9)) != null;
+            var counts = new List<int[]> { new[] { 0, particles.Count } };
+            frames = 0;
+            yield return () =>
+            {
+                frames++;
+                if (counts[^1][1] != particles.Count) counts.Add(new[] { frames, particles.Count });
+                return !explosions.Exploding2D();
+            };
+            Seen["Particles"] = counts.ToArray();
+
+            // Messages: each starts below the lines before it, slides up when one above fades out,
+            // and goes after its time.
+            var messages = Service<MessageManager>();
+            var shown = (System.Collections.IList)typeof(MessageManager).GetField("messages", hidden).GetValue(messages);
+            Func<string, object> last = name => shown[shown.Count - 1].GetType().GetField(name).GetValue(shown[shown.Count - 1]);
+            messages.ShowMessage("Two\nlines {0}", 1);
+            Seen["MessageText"] = last("Text");
+            frames = 0;
+            yield return () => ++frames > 60;
+            messages.ShowMessage("Last");
+            Seen["MessageLine"] = last("Position");
+            var gone = new List<int>();
+            yield return () =>
+            {
+                frames++;
+                if (shown.Count < 2 && gone.Count == 0) { gone.Add(frames); Seen["MessageSlidTo"] = last("Position"); }
+                if (shown.Count == 0) gone.Add(frames);
+                return shown.Count == 0;
+            };
+            Seen["MessagesGone"] = gone.ToArray();
+
+            // The axis, seen by a camera, with and without its negative half.
+            var camera = new PerspectiveCamera(game);
+            camera.SetProjection(45, 0.1f, 100f, 16f / 9f);
+            camera.SetViewFromLookAt(new Vector3(2, 1.5f, 3), Vector3.Zero, Vector3.Up);
+            var axis = new Axis(game);
+            var half = new Axis(game) { DrawNegative = false, Length = 2 };
+            game.Components.Add(camera);
+            game.Components.Add(axis);
+            game.Components.Add(half);
+            frames = 0;
+            yield return () => ++frames > 10;
+            var vertices = typeof(Axis).GetField("vbl", hidden);
+            Seen["AxisVertices"] = new[] { (int)vertices.GetValue(axis), (int)vertices.GetValue(half) };
+            foreach (var c in new GameComponent[] { axis, half, camera }) { game.Components.Remove(c); c.Dispose(); }
+            game.Services.RemoveService(typeof(PerspectiveCamera));
+
+            // Each menu transition brings the options menu to rest, hides it under Volume, brings it
+            // back and takes it away.
+            var transition = UITiming.MenuTransition;
+            foreach (var kind in new MenuTransitionType[] { new MenuTransitionNone(), new MenuTransitionSlide(), new MenuTransitionTwirl(), new MenuTransitionZoom() })
+            {
+                var recorded = new RecordedTransition(kind);
+                UITiming.MenuTransition = recorded;
+                Func<bool> atRest = () => recorded.Title.LastOrDefault(t => t.Screen == "OptionsScreen").Alpha == 1;
+                foreach (var step in Select("MainMenu", 3)) yield return step;
+                foreach (var step in Press(Keys.A)) yield return step;
+                yield return atRest;
+                foreach (var step in Press(Keys.A)) yield return step;
+                yield return () => Focused("OptionsVolumeScreen");
+                foreach (var step in Press(Keys.None, Keys.B)) yield return step;
+                yield return atRest;
+                foreach (var step in Press(Keys.B)) yield return step;
+                yield return () => Find<MenuScreen>("OptionsScreen") == null;
+                Seen["Transition" + kind.GetType().Name] = recorded;
+            }
+            UITiming.MenuTransition = transition;
+        }
+
+        /// <summary>
+        /// Hands a menu the library transition's values, keeping each call's screen action and
+        /// values.
+        /// </summary>
+        public class RecordedTransition : MenuTransitionType
+        {
+            static readonly PropertyInfo action = typeof(StackableScreen).GetProperty("DrawAction", BindingFlags.NonPublic | BindingFlags.Instance);
+            readonly MenuTransitionType inner;
+            public readonly List<(string Screen, string Action, Vector2 Position, Vector2 Scale, float Rotation, float Alpha)> Title, Entries;
+
+            public RecordedTransition(MenuTransitionType inner)
+                : this(inner, new(), new())
+            {
+            }
+
+            RecordedTransition(MenuTransitionType inner, List<(string, string, Vector2, Vector2, float, float)> title, List<(string, string, Vector2, Vector2, float, float)> entries)
+            {
+                this.inner = inner;
+                Title = title;
+                Entries = entries;
+            }
+
+            public void TitlePos(MenuScreen ms, GameTime gt, out Vector2 Position, out Vector2 Origin, out Vector2 Scale, out float Rotation, out float Alpha)
+            {
+                inner.TitlePos(ms, gt, out Position, out Origin, out Scale, out Rotation, out Alpha);
+                Title.Add((ms.GetType().Name, action.GetValue(ms).ToString(), Position, Scale, Rotation, Alpha));
+            }
+
+            public void EntryPos(MenuScreen ms, MenuEntry me, GameTime gt, out Vector2 Position, out Vector2 Origin, out Vector2 Scale, out float Rotation, out float Alpha)
+            {
+                inner.EntryPos(ms, me, gt, out Position, out Origin, out Scale, out Rotation, out Alpha);
+                Entries.Add((ms.GetType().Name, action.GetValue(ms).ToString(), Position, Scale, Rotation, Alpha));
+            }
+
+            // Each menu gets the library transition's own clone; the records are shared and name
+            // their menu.
+            public MenuTransitionType CloneFor(MenuScreen ms)
+            {
+                return new RecordedTransition(inner.CloneFor(ms), Title, Entries);
+            }
+        }
+
+        /// <summary>
         /// From the pause menu: Quit to Main Menu, then Load Game, until the list of saves shows.
         /// </summary>
         IEnumerable<Func<bool>> QuitToLoadList()
@@ -291,14 +445,14 @@ namespace AutoMorpion.Tests
             foreach (var step in Select("MainMenu", 3)) yield return step;
             foreach (var step in Press(Keys.A)) yield return step;
             yield return () => Find<MenuScreen>("OptionsScreen") != null;
-            var sgo = Service<StandardGameOptions>();
-            float fx = sgo.FXVolume;
+            float fx = Service<StandardGameOptions>().FXVolume;
             foreach (var step in Press(Keys.None, Keys.A)) yield return step;
             yield return () => Find<UIScreen>("OptionsVolumeScreen") != null;
             foreach (var step in Press(Keys.None, Keys.Right)) yield return step;
             foreach (var step in Press(Keys.A)) yield return step;
             yield return () => Find<GameComponent>("OptionsVolumeScreenWithSave`1") == null;
-            Seen["FxStep"] = sgo.FXVolume - fx;
+            // The volume screen loads the saved options first, as a new service instance.
+            Seen["FxStep"] = Service<StandardGameOptions>().FXVolume - fx;
             Seen["OptionsSaved"] = File.Exists(options);
 
             // Storage Device: a new device is chosen and the scores and options are written again.
