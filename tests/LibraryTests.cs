@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using ValviLor.GameLib;
 using Xunit;
@@ -93,6 +94,20 @@ namespace AutoMorpion.Tests
             Assert.Equal(5, MathHelp.Clamp(9, 0, 5));
             Assert.Equal(0, MathHelp.Clamp(-3, 0, 5));
             Assert.Equal(0.25f, MathHelp.Rescale01(3, 2, 6));
+        }
+
+        [Fact]
+        public void PerlinNoiseIsRepeatableForASeedChangesWithItAndIsSmoothWithinZeroToOne()
+        {
+            // Perlin is internal to the library, so it is reached by its name.
+            var perlin = typeof(MathHelp).Assembly.GetType("ValviLor.GameLib.Perlin");
+            Func<uint, float, float, float> noise = (seed, x, y) =>
+                (float)perlin.GetMethod("Perlin2D").Invoke(Activator.CreateInstance(perlin, seed), new object[] { x, y });
+            var values = Enumerable.Range(0, 50).Select(i => noise(7, i * 0.37f, i * 0.11f)).ToArray();
+            Assert.Equal(values, Enumerable.Range(0, 50).Select(i => noise(7, i * 0.37f, i * 0.11f)));
+            Assert.NotEqual(values, Enumerable.Range(0, 50).Select(i => noise(8, i * 0.37f, i * 0.11f)));
+            Assert.All(values, v => Assert.InRange(v, 0f, 1f));
+            Assert.InRange(Math.Abs(noise(7, 3.5f, 2.25f) - noise(7, 3.501f, 2.25f)), 0f, 0.01f);
         }
 
         [Fact]
