@@ -293,7 +293,7 @@ namespace AutoMorpion.Tests
             foreach (ExplosionManager.Size size in Enum.GetValues(typeof(ExplosionManager.Size)))
                 explosions.AddExplosion2D(new Vector2(640, 360), size);
             Seen["ExplosionSounds"] = (int)sounds.GetValue(audio) - played;
-            Seen["BadSizeRefused"] = Assert.Throws<ArgumentException>(() => explosions.AddExplosion2D(Vector2.Zero, (ExplosionManager.Size)9)) != null;
+            Seen["BadSize"] = Record.Exception(() => explosions.AddExplosion2D(Vector2.Zero, (ExplosionManager.Size)9));
             var counts = new List<int[]> { new[] { 0, particles.Count } };
             frames = 0;
             yield return () =>

@@ -41,7 +41,7 @@ namespace AutoMorpion.Tests
             Assert.InRange(counts[2][0], 53, 58);
             Assert.InRange(counts[3][0], 119, 124);
             Assert.Equal(4, run.Seen["ExplosionSounds"]);
-            Assert.True((bool)run.Seen["BadSizeRefused"]);
+            Assert.IsType<System.ArgumentException>(run.Seen["BadSize"]);
         }
 
         [Fact]
