@@ -121,6 +121,15 @@ namespace AutoMorpion.Tests
             // The purchase offer shown after the start screen is declined with Y.
             foreach (var step in Press(Keys.Y)) yield return step;
             yield return () => Find<MenuScreen>("MainMenu") != null && Find<MenuScreen>("StandardPurchaseScreen") == null;
+            // The keyboard's own keys: Enter opens Help, Escape leaves it.
+            foreach (var step in Select("MainMenu", 2)) yield return step;
+            foreach (var step in Type(Keys.Enter)) yield return step;
+            yield return () => Focused("HelpScreen");
+            Seen["EnterOpenedHelp"] = true;
+            foreach (var step in Type(Keys.Escape)) yield return step;
+            yield return () => Find<UIScreen>("HelpScreen") == null;
+            Seen["EscapeLeftHelp"] = true;
+            foreach (var step in Select("MainMenu", 0)) yield return step;
             foreach (var step in Press(Keys.A)) yield return step;
             yield return () => Find<UIScreen>("SelectVariantScreen") != null && Find<GameComponent>("SignInScreen") == null;
             foreach (var step in Press(Keys.Left)) yield return step;
@@ -531,6 +540,23 @@ namespace AutoMorpion.Tests
             held = keys;
             yield return () => ++frames > 3;
             held = new Keys[0];
+            frames = 0;
+            yield return () => ++frames > 3;
+        }
+
+        /// <summary>
+        /// Holds a key of the keyboard itself for a few frames, in the list MonoGame's window
+        /// keeps of the keys that are down.
+        /// </summary>
+        IEnumerable<Func<bool>> Type(Keys key)
+        {
+            var down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            int frames = 0;
+            yield return () => ++frames > 10;
+            down.Add(key);
+            frames = 0;
+            yield return () => ++frames > 3;
+            down.Remove(key);
             frames = 0;
             yield return () => ++frames > 3;
         }

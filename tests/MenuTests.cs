@@ -63,6 +63,13 @@ namespace AutoMorpion.Tests
         }
 
         [Fact]
+        public void EnterOpensAMainMenuEntryAndEscapeLeavesIt()
+        {
+            Assert.True((bool)run.Seen["EnterOpenedHelp"]);
+            Assert.True((bool)run.Seen["EscapeLeftHelp"]);
+        }
+
+        [Fact]
         public void CancelOnTheMainMenuEndsTheGame()
         {
             Assert.True((bool)run.Seen["ExitedOnQuit"]);

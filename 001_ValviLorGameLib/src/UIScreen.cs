@@ -96,14 +96,18 @@ namespace ValviLor.GameLib {
 
         /// <summary>
         /// Returns true on the first configured key or button newly pressed this frame. Keys are
-        /// tested before buttons, so a key press never records a player index.
+        /// tested before buttons, and either records the player index that pressed it.
         /// </summary>
         bool Check(Keys[] keys, Buttons[] buttons) {
             PlayerIndex pi;
 
             for (int i = 0; i < keys.Length; i++)
-                if (im.IsNewKeyPress(keys[i]))
+                if (im.IsNewCPPress(keys[i], Controller, out pi))
+                {
+                    im.Grab = pi;
+
                     return true;
+                }
 
             for (int i = 0; i < buttons.Length; i++)
                 if (im.IsNewButtonPress(buttons[i], Controller, out pi))
