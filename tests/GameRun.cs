@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -43,7 +44,19 @@ namespace AutoMorpion.Tests
                 game.Exiting += (sender, e) => Seen["ExitedOnQuit"] = Seen.ContainsKey("QuitPressed") && !Seen.ContainsKey("TimedOut");
                 game.Run();
             }
+            // A Boll made for the game and left behind is finalized after its game is gone, as a
+            // crashed game's screens are; that must not end the process.
+            LeaveBollBehind();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Seen["FinalizedAfterGame"] = true;
             foreach (var kv in Seen) Console.WriteLine("seen " + kv.Key + " = " + kv.Value);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void LeaveBollBehind()
+        {
+            new Boll(game);
         }
 
         public T Find<T>(string typeName = null) where T : class

@@ -18,5 +18,11 @@ namespace AutoMorpion.Tests
             Assert.True((bool)run.Seen["PadConnected"]);
             Assert.True((bool)run.Seen["MainMenu"]);
         }
+
+        [Fact]
+        public void ABollLeftBehindIsFinalizedAfterItsGameWithoutEndingTheProcess()
+        {
+            Assert.True((bool)run.Seen["FinalizedAfterGame"]);
+        }
     }
 }

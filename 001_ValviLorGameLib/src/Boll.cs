@@ -76,6 +76,13 @@ namespace ValviLor.GameLib
             Game.Components.Remove(this);
         }
 
+        //MonoGame's finalizer also disposes (and so unloads) a component, after its game may be gone. A Boll only unloads when it is disposed.
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                base.Dispose(disposing);
+        }
+
         //Standard XNA update.
         public override void Update(GameTime gameTime)
         {
