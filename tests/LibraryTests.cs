@@ -48,6 +48,27 @@ namespace AutoMorpion.Tests
         }
 
         [Fact]
+        public void BlockedRoomsStayShutToTheirNeighboursAndPreOpenedRoomsOpenOnEachOtherWhateverTheAnimation()
+        {
+            Func<bool, RectMaze> build = animate =>
+            {
+                var maze = new RectMaze(6, 5, animate);
+                maze.SpecialRoom(1, 2, RectMaze.Modification.Blocked);
+                maze.SpecialRoom(2, 2, RectMaze.Modification.Blocked);
+                maze.SpecialRoom(0, 4, RectMaze.Modification.PreOpened);
+                maze.SpecialRoom(1, 4, RectMaze.Modification.PreOpened);
+                maze.Build(new Random(3));
+                return maze;
+            };
+            Func<RectMaze, string> print = maze => { var text = new StringWriter(); maze.PrintMaze(text, false); return text.ToString(); };
+            var plain = build(false);
+            Assert.Equal(print(build(true)), print(plain));
+            Assert.False(plain.IsOpenTowards(1, 2, RectMaze.Direction.West) || plain.IsOpenTowards(1, 2, RectMaze.Direction.North));
+            Assert.True(plain.IsOpenTowards(1, 2, RectMaze.Direction.East));
+            Assert.True(plain.IsOpenTowards(0, 4, RectMaze.Direction.East));
+        }
+
+        [Fact]
         public void TheCameraSeesWhatItLooksAtAndGivesBackItsLookAt()
         {
             using (var game = new Game())
@@ -64,6 +85,14 @@ namespace AutoMorpion.Tests
                 Assert.True(camera.CanSee(new Vector3(0, 3, 0)));
                 Assert.False(camera.CanSee(new Vector3(0, 3, 20)));
                 Assert.Same(camera, game.Services.GetService(typeof(PerspectiveCamera)));
+
+                // A view set directly gives back the same vectors.
+                camera.View = Matrix.CreateLookAt(new Vector3(4, 3, 10), new Vector3(4, 3, 0), Vector3.Up);
+                camera.GetViewVectors(out position, out up, out heading, out strafe);
+                Assert.True(Vector3.Distance(new Vector3(4, 3, 10), position) < 1e-4f);
+                Assert.True(Vector3.Distance(Vector3.Forward, heading) < 1e-4f);
+                Assert.True(Vector3.Distance(Vector3.Up, up) < 1e-4f);
+                Assert.True(Vector3.Distance(Vector3.Right, strafe) < 1e-4f);
             }
         }
 
@@ -74,7 +103,7 @@ namespace AutoMorpion.Tests
             {
                 var future = new ValviLor.GameLib.Managers.FutureManager(game);
                 var ran = new System.Collections.Generic.List<string>();
-                future.Add(2, (g, t) => ran.Add("second"));
+                future.Add(2, (g, t) => { ran.Add("second"); future.AddRelative(1, (g2, t2) => ran.Add("third")); });
                 future.Add(1, (g, t) => ran.Add("first"));
                 future.Add(1, (g, t) => ran.Add("first too"));
                 future.Update(new GameTime(TimeSpan.FromSeconds(0.5), TimeSpan.Zero));
@@ -84,6 +113,9 @@ namespace AutoMorpion.Tests
                 Assert.Equal(new[] { "first", "first too" }, ran);
                 future.Update(new GameTime(TimeSpan.FromSeconds(3), TimeSpan.Zero));
                 Assert.Equal(new[] { "first", "first too", "second" }, ran);
+                Assert.Equal(4.0, future.NextEvent());
+                future.Update(new GameTime(TimeSpan.FromSeconds(4), TimeSpan.Zero));
+                Assert.Equal(new[] { "first", "first too", "second", "third" }, ran);
                 Assert.Null(future.NextEvent());
             }
         }
@@ -94,6 +126,7 @@ namespace AutoMorpion.Tests
             Assert.Equal(5, MathHelp.Clamp(9, 0, 5));
             Assert.Equal(0, MathHelp.Clamp(-3, 0, 5));
             Assert.Equal(0.25f, MathHelp.Rescale01(3, 2, 6));
+            Assert.Equal(3f, MathHelp.RescaleRange(0.25f, 2, 6));
         }
 
         [Fact]

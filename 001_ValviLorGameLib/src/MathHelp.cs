@@ -60,7 +60,7 @@ namespace ValviLor.GameLib {
 		}
 
 		public static Single RescaleRange(Single v, Single min, Single max) {
-			return (v - min) * (max - min);
+			return min + v * (max - min);
 		}
 		public static Single Rescale01(Single v, Single min, Single max) {
 			// Maps min to 0 and max to 1; if max equals min it divides by zero.

@@ -154,12 +154,12 @@ namespace ValviLor.GameLib
         {
             if (!vectorsValid)
             {
-                // Used only when the view was assigned directly; each basis vector is transformed
-                // by View.
-                position = Vector3.Transform(Vector3.Zero, View);
-                up = Vector3.Transform(Vector3.Up, View);
-                heading = Vector3.Transform(Vector3.Forward, View);
-                strafe = Vector3.Transform(Vector3.Right, View);
+                // Used only when the view was assigned directly; the position and each basis
+                // direction are taken from view space back to the world by InverseView.
+                position = Vector3.Transform(Vector3.Zero, InverseView);
+                up = Vector3.TransformNormal(Vector3.Up, InverseView);
+                heading = Vector3.TransformNormal(Vector3.Forward, InverseView);
+                strafe = Vector3.TransformNormal(Vector3.Right, InverseView);
             }
 
             vectorsValid = true;

@@ -271,35 +271,34 @@ namespace ValviLor.GameLib
         private void AnimateBlockedWalls()
         {
             DoRoomThingVoid anim = null;
-            if (this.animation != null)
-            {
-                if (anim == null)
-                    anim = delegate(ref Room r)
+            // Runs whether or not the build is animated, so the walls between Blocked rooms are
+            // the same either way; only the steps need the animation list.
+            if (anim == null)
+                anim = delegate(ref Room r)
+                    {
+                        if (r.special == Modification.Blocked)
                         {
-                            if (r.special == Modification.Blocked)
+                            if (0 < r.x && room[r.x - 1, r.y].special != Modification.Blocked)
+                                animation?.Add(new Room(r) { anim = AnimStep.blockWest });
+                            else
                             {
-                                if (1 < r.x && room[r.x - 1, r.y].special != Modification.Blocked)
-                                    animation.Add(new Room(r) { anim = AnimStep.blockWest });
-                                else
-                                {
-                                    animation.Add(new Room(r) { anim = AnimStep.openWest });
-                                    r.wOpen = true;
-                                }
-                                if (1 < r.y && room[r.x, r.y - 1].special != Modification.Blocked)
-                                    animation.Add(new Room(r) { anim = AnimStep.blockNorth });
-                                else
-                                {
-                                    animation.Add(new Room(r) { anim = AnimStep.openNorth });
-                                    r.nOpen = true;
-                                }
-                                if (r.x < wide - 2 && room[r.x + 1, r.y].special != Modification.Blocked)
-                                    animation.Add(new Room() { anim = AnimStep.blockWest, x = r.x + 1, y = r.y });
-                                if (r.y < high - 2 && room[r.x, r.y + 1].special != Modification.Blocked)
-                                    animation.Add(new Room() { anim = AnimStep.blockNorth, x = r.x, y = r.y + 1 });
+                                animation?.Add(new Room(r) { anim = AnimStep.openWest });
+                                r.wOpen = true;
                             }
-                        };
-                AllRooms(anim);
-            }
+                            if (0 < r.y && room[r.x, r.y - 1].special != Modification.Blocked)
+                                animation?.Add(new Room(r) { anim = AnimStep.blockNorth });
+                            else
+                            {
+                                animation?.Add(new Room(r) { anim = AnimStep.openNorth });
+                                r.nOpen = true;
+                            }
+                            if (r.x < wide - 1 && room[r.x + 1, r.y].special != Modification.Blocked)
+                                animation?.Add(new Room() { anim = AnimStep.blockWest, x = r.x + 1, y = r.y });
+                            if (r.y < high - 1 && room[r.x, r.y + 1].special != Modification.Blocked)
+                                animation?.Add(new Room() { anim = AnimStep.blockNorth, x = r.x, y = r.y + 1 });
+                        }
+                    };
+            AllRooms(anim);
         }
 
         /// <summary>
@@ -313,9 +312,9 @@ namespace ValviLor.GameLib
             {
                 if (r.special == Modification.PreOpened)
                 {
-                    if (1 < r.x && room[r.x - 1, r.y].special == Modification.PreOpened)
+                    if (0 < r.x && room[r.x - 1, r.y].special == Modification.PreOpened)
                         wallsL.Add(new Room(r) { anim = AnimStep.openWest });
-                    if (1 < r.y && room[r.x, r.y - 1].special == Modification.PreOpened)
+                    if (0 < r.y && room[r.x, r.y - 1].special == Modification.PreOpened)
                         wallsL.Add(new Room(r) { anim = AnimStep.openNorth });
                 }
             });

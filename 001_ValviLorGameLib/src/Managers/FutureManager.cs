@@ -50,14 +50,12 @@ namespace ValviLor.GameLib.Managers
             int toTrim=0;
             this.lastUpdate = gameTime.TotalGameTime.TotalSeconds;
             // The list is sorted by time, so the scan stops at the first action still in the
-            // future; ones due are removed after the loop, since the list cannot change while
-            // being enumerated.
-            foreach (var pair in futures) {
+            // future; ones due are removed after the loop. The scan runs over a copy, so an action
+            // may schedule others, at this update's time or later.
+            foreach (var pair in futures.ToList()) {
                 if (pair.Key>gameTime.TotalGameTime.TotalSeconds) {
                     break;
                 }
-                // An action that calls Add during this loop changes the list being enumerated,
-                // which throws.
                 pair.Value(this.game,gameTime);
                 toTrim++;
             }
