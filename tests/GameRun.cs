@@ -360,6 +360,12 @@ namespace AutoMorpion.Tests
             yield return () => ++frames > 10;
             var vertices = typeof(Axis).GetField("vbl", hidden);
             Seen["AxisVertices"] = new[] { (int)vertices.GetValue(axis), (int)vertices.GetValue(half) };
+            // A device reset unloads and loads the content again, without a new Initialize.
+            Seen["AxisReloaded"] = Record.Exception(() =>
+            {
+                typeof(Axis).GetMethod("UnloadContent", hidden).Invoke(axis, null);
+                typeof(Axis).GetMethod("LoadContent", hidden).Invoke(axis, null);
+            });
             foreach (var c in new GameComponent[] { axis, half, camera }) { game.Components.Remove(c); c.Dispose(); }
             game.Services.RemoveService(typeof(PerspectiveCamera));
 

@@ -57,9 +57,10 @@ namespace AutoMorpion.Tests
         }
 
         [Fact]
-        public void TheAxisDrawsFourteenLinesAndElevenWithoutItsNegativeHalf()
+        public void TheAxisDrawsFourteenLinesAndElevenWithoutItsNegativeHalfAndLoadsAgainAfterAReset()
         {
             Assert.Equal(new[] { 28, 22 }, run.Seen["AxisVertices"]);
+            Assert.Null(run.Seen["AxisReloaded"]);
         }
 
         [Fact]

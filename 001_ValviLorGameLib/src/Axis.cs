@@ -78,6 +78,7 @@ namespace ValviLor.GameLib
             // The cast is unchecked against null; if no PerspectiveCamera service is registered,
             // camera stays null and Draw fails.
             this.camera = (PerspectiveCamera)Game.Services.GetService(typeof(PerspectiveCamera));
+            this.screen = this.Game.GraphicsDevice;
             effect = new BasicEffect(screen);
             effect.LightingEnabled = false;
             effect.VertexColorEnabled = true;
@@ -105,8 +106,7 @@ namespace ValviLor.GameLib
                 vdcl.Dispose();
             vdcl = null;
 
-            // The device reference is cleared here and set again only in Initialize, so a later
-            // LoadContent needs Initialize to have run again first.
+            // The device reference is cleared here and set again in LoadContent.
             camera = null;
             this.screen = null;
             base.UnloadContent();
