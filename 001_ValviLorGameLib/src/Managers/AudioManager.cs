@@ -64,9 +64,7 @@ namespace ValviLor.GameLib.Managers
                     MediaPlayer.Stop();
                     Music = null;
                     if (this._MusicName != null) {
-                        // Loaded through the game's content manager, while LoadContent uses this
-                        // manager's own one.
-                        Music = Game.Content.Load<Song>(_MusicName);
+                        Music = cm.Load<Song>(_MusicName);
                         MediaPlayer.Volume = BMVolume;
                         MediaPlayer.IsRepeating = true;
                         MediaPlayer.Play(Music);
@@ -294,12 +292,12 @@ namespace ValviLor.GameLib.Managers
             effect.Volume=volume;
             effect.Pitch=pitch; // [-1.0..1.0]
             effect.IsLooped=true;
+            // Adding a name already in use throws; stop the old sound first.
+            LoopingSounds.Add(name,effect);
             effect.Play();
             if (!Enabled) {
                 effect.Pause();
             }
-            // Adding a name already in use throws; stop the old sound first.
-            LoopingSounds.Add(name,effect);
             return effect;
         }
 
@@ -312,6 +310,7 @@ namespace ValviLor.GameLib.Managers
         {
             if (LoopingSounds.ContainsKey(name)) {
                 LoopingSounds[name].Stop();
+                LoopingSounds[name].Dispose();
                 LoopingSounds.Remove(name);
                 return true;
             }
@@ -330,10 +329,15 @@ namespace ValviLor.GameLib.Managers
         {
             MediaPlayer.Stop();
             if (this.audioEngine!=null) {
-                AudioCategory ac=audioEngine.GetCategory("BM");
-                ac.Stop(AudioStopOptions.Immediate);
-                ac = audioEngine.GetCategory("Music");
-                ac.Stop(AudioStopOptions.Immediate);
+                AudioCategory ac;
+                try {
+                    ac=audioEngine.GetCategory("BM");
+                    ac.Stop(AudioStopOptions.Immediate);
+                } catch {}
+                try {
+                    ac = audioEngine.GetCategory("Music");
+                    ac.Stop(AudioStopOptions.Immediate);
+                } catch {}
             }
         }
 
@@ -357,10 +361,14 @@ namespace ValviLor.GameLib.Managers
             }
             AudioCategory ac;
             if (this.audioEngine!=null) {
-                ac = audioEngine.GetCategory("FX");
-                ac.Pause();
-                ac = audioEngine.GetCategory("DL");
-                ac.Pause();
+                try {
+                    ac = audioEngine.GetCategory("FX");
+                    ac.Pause();
+                } catch {}
+                try {
+                    ac = audioEngine.GetCategory("DL");
+                    ac.Pause();
+                } catch {}
             }
         }
 
@@ -382,10 +390,14 @@ namespace ValviLor.GameLib.Managers
             }
             AudioCategory ac;
             if (this.audioEngine!=null) {
-                ac=audioEngine.GetCategory("FX");
-                ac.Stop(AudioStopOptions.Immediate);
-                ac=audioEngine.GetCategory("DL");
-                ac.Stop(AudioStopOptions.Immediate);
+                try {
+                    ac=audioEngine.GetCategory("FX");
+                    ac.Stop(AudioStopOptions.Immediate);
+                } catch {}
+                try {
+                    ac=audioEngine.GetCategory("DL");
+                    ac.Stop(AudioStopOptions.Immediate);
+                } catch {}
             }
             LoopingSounds.Clear();
         }
@@ -394,10 +406,15 @@ namespace ValviLor.GameLib.Managers
         {
             MediaPlayer.Pause();
             if (this.audioEngine!=null) {
-                AudioCategory ac=audioEngine.GetCategory("BM");
-                ac.Pause();
-                ac = audioEngine.GetCategory("Music");
-                ac.Pause();
+                AudioCategory ac;
+                try {
+                    ac=audioEngine.GetCategory("BM");
+                    ac.Pause();
+                } catch {}
+                try {
+                    ac = audioEngine.GetCategory("Music");
+                    ac.Pause();
+                } catch {}
             }
         }
 
@@ -405,10 +422,15 @@ namespace ValviLor.GameLib.Managers
         {
             MediaPlayer.Resume();
             if (this.audioEngine!=null) {
-                AudioCategory ac=audioEngine.GetCategory("BM");
-                ac.Resume();
-                ac = audioEngine.GetCategory("Music");
-                ac.Resume();
+                AudioCategory ac;
+                try {
+                    ac=audioEngine.GetCategory("BM");
+                    ac.Resume();
+                } catch {}
+                try {
+                    ac = audioEngine.GetCategory("Music");
+                    ac.Resume();
+                } catch {}
             }
         }
 

@@ -208,7 +208,7 @@ namespace ValviLor.GameLib.Managers
                 try
                 {
                     // The flag is raised before the async call and cleared in FinishSelection, or
-                    // left set if the call throws.
+                    // here if the call throws.
                     gm.GuideIsVisible = true;
                     if (pi.HasValue) Guide.BeginShowStorageDeviceSelector(pi.Value, FinishSelection, this);
                     else Guide.BeginShowStorageDeviceSelector(FinishSelection, this);
@@ -216,6 +216,7 @@ namespace ValviLor.GameLib.Managers
                 catch (Exception e)
                 {
                     gm.GuideException = e;
+                    gm.GuideIsVisible = false;
                     Close();
                 }
             }
