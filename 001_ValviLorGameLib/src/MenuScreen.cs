@@ -427,14 +427,14 @@ namespace ValviLor.GameLib {
             float s = (float)gameTime.ElapsedGameTime.TotalSeconds * 3;
 
             if (0 < offset.Y)
-                offset.Y -= s * skip.Y;
+                offset.Y = Math.Max(0, offset.Y - s * skip.Y);
             if (0 < offset.X)
-                offset.X -= s * skip.X;
+                offset.X = Math.Max(0, offset.X - s * skip.X);
 
             if (offset.Y < 0)
-                offset.Y += s * skip.Y;
+                offset.Y = Math.Min(0, offset.Y + s * skip.Y);
             if (offset.X < 0)
-                offset.X += s * skip.X;
+                offset.X = Math.Min(0, offset.X + s * skip.X);
 
             if (AutoScroll)
             {

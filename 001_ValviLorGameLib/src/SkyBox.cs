@@ -128,9 +128,9 @@ namespace ValviLor.GameLib {
 			vdcl = null;
 			if (vb != null) { vb.Dispose(); }
 			vb = null;
-			if (effect != null) { effect.Dispose(); }
+			if (effect != null) { Game.Content.UnloadAsset(effectName); }
 			effect = null;
-			if (texture != null) { texture.Dispose(); }
+			if (texture != null) { Game.Content.UnloadAsset(textureName); }
 			texture = null;
 			base.UnloadContent();
 		}

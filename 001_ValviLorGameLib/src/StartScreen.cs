@@ -95,10 +95,7 @@ namespace ValviLor.GameLib
             }
             if (ss != null)
             {
-                // Duration.Seconds is only the whole-seconds component of the TimeSpan, not
-                // TotalSeconds, so a 2.7 second effect counts as 2 and a clip shorter than one
-                // second counts as 0.
-                ssDuration = ss.Duration.Seconds;
+                ssDuration = ss.Duration.TotalSeconds;
             }
         }
 

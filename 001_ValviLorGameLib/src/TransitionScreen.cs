@@ -135,7 +135,7 @@ namespace ValviLor.GameLib
             if (PleaseWaitMessage!=null) {
                 // The message fades in over the first second: e is 0 at the start and 1 from one
                 // second on.
-                float e=MathHelper.Clamp((float)(gameTime.TotalRealTime.TotalSeconds-startTime),0.0F,1.0F);
+                float e=MathHelper.Clamp((float)(gameTime.TotalGameTime.TotalSeconds-startTime),0.0F,1.0F);
                 // Measured with five dots so the text stays put while the dot count changes.
                 size=font.MeasureString(PleaseWaitMessage+".....");
                 Vector2 pos=c-(size/2);

@@ -116,6 +116,8 @@ namespace ValviLor.GameLib.Managers
             // components, so it does not get loaded again after a device reset.
             GameHelper.RemoveService(Game.Services, typeof(ExplosionManager), this);
             Game.Components.Remove(this);
+            cm.Dispose();
+            batch.Dispose();
         }
 
         #endregion
