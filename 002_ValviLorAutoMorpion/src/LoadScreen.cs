@@ -75,7 +75,7 @@ namespace ValviLor.AutoMorpion
                 {
                     shorttimestr = shorttimestr.Substring(3);
                 }
-                string entryStr = string.Format("Saved {3}\n  Played {2} seconds    Type {0}   Score {1:##0}",
+                string entryStr = string.Format("Saved {3}\n  Played {2}    Type {0}   Score {1:##0}",
                     s.GameVariant, s.MoveCount,
                     shorttimestr, s.SavedTime.ToString("yyyy-MM-dd HH:mm:ss"));
                 string tag = s.GameID.ToString();

@@ -60,6 +60,7 @@ namespace ValviLor.AutoMorpion
             // drawing or updating after unload.
             Game.Components.Remove(this);
             GameHelper.RemoveService(Game.Services, typeof(BackgroundScreen), this);
+            batch.Dispose();
         }
 
         public override void Update(GameTime gameTime)

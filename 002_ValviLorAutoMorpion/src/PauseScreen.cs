@@ -156,6 +156,7 @@ namespace ValviLor.AutoMorpion
 				sb.Draw( gradient, fill, Color.White );
 				sb.DrawString( sf, Texts.PauseHighScores, pos, Color.White );
 				sb.End( );
+				sb.Dispose( );
 			}
 		}
 

@@ -121,7 +121,7 @@ namespace ValviLor.AutoMorpion
                 else if (dir == Direction.South) offsY = +1;
                 else if (dir == Direction.SouthWest) { offsY = +1; offsX = -1; }
                 else if (dir == Direction.West) offsX = -1;
-                else if (dir == Direction.NorthWest) { offsY = +1; offsX = -1; }
+                else if (dir == Direction.NorthWest) { offsY = -1; offsX = -1; }
         }
 
         /* Strucutural define of a game state. No references to elements outside the game. */

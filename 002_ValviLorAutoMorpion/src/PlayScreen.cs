@@ -43,6 +43,7 @@ namespace ValviLor.AutoMorpion {
 		SpriteFont HudFont;
 
 		Random random;
+		EventHandler<SignedOutEventArgs> signedOut;
 		
 		Texture2D GameOverScreen;
 		SSR.SpriteSheet FaceSheet;
@@ -94,7 +95,7 @@ namespace ValviLor.AutoMorpion {
 			base.Initialize();
 
 			// If the screen owner signs out, restart the screen	
-			SignedInGamer.SignedOut += (sender, e) => {			
+			SignedInGamer.SignedOut += signedOut = (sender, e) => {			
 				// Only the player who owns this screen sign-out returns to the main menu; other
 				// pads signing out are ignored.
 				if(e.Gamer.PlayerIndex == Controller.Value) {
@@ -139,6 +140,7 @@ namespace ValviLor.AutoMorpion {
 
 			Game.Components.Remove(this);
 			GameLib.GameHelper.RemoveService(Game.Services, typeof(PlayScreen), this);
+			SignedInGamer.SignedOut -= signedOut;
 
 			DisableCDM();
 		}
