@@ -205,8 +205,8 @@ namespace ValviLor.AutoMorpion
             // The ordinal order of InputState matters here: the states up to GameOver (Initial,
             // NotMe, GameOver) keep the disconnect manager off. Crossing above GameOver turns it
             // on, and dropping back to GameOver or below turns it off.
-            if (    (int)stateCurrent <= (int)InputState.GameOver && (int)InputState.GameOver < (int)newState) cdm.Enabled = true;
-            if ((int)InputState.GameOver < (int)stateCurrent      && (int)   newState <= (int)InputState.GameOver) cdm.Enabled = false;
+            if (stateCurrent <= InputState.GameOver && InputState.GameOver < newState) cdm.Enabled = true;
+            if (InputState.GameOver < stateCurrent && newState <= InputState.GameOver) cdm.Enabled = false;
             stateCurrent = newState;
             stateSinceLastChange = 0.0f;
         }
@@ -245,7 +245,7 @@ namespace ValviLor.AutoMorpion
             cdm = GameHelper.GetService<ControllerDisconnectManager>(game.Services);
             // Milliseconds since DateTime's epoch. It serves as the game's identity for saving and
             // scoring.
-            GameID = DateTime.Now.Ticks / 10000;
+            GameID = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             HighestMoves = 0;
         }
 
@@ -372,7 +372,7 @@ namespace ValviLor.AutoMorpion
             int maxY = 10;  int maxX = maxY;
             ForAllSquare(delegate(int x, int y) 
 	    {
-                if (Board[x, y].Score != 0)
+                if (Board[x, y].Score != EmptyScore)
                 {
                     if (x < minX) minX = x;
                     if (y < minY) minY = y;
@@ -403,7 +403,7 @@ namespace ValviLor.AutoMorpion
             // The margin of 6 keeps every offset of up to VariantDistance (at most 4) in both
             // directions inside the 0..199 board.
             if (x < 6 || 194 < x || y < 6 || 194 < y) return false;
-            if (Board[x, y].Score != 0) return false;
+            if (Board[x, y].Score != EmptyScore) return false;
             DirectionOffsets(dir, out offsX, out offsY);
 
             int n;
@@ -513,7 +513,7 @@ namespace ValviLor.AutoMorpion
             if (GetInputState() == InputState.Initial) 
                 return;
  
-            if (GetInputState() == InputState.NotMe && (int)PlayScreen.MInput.Idle <= (int)screen.Input)
+            if (GetInputState() == InputState.NotMe && PlayScreen.MInput.Idle <= screen.Input)
             {
                     SetInputState(InputState.Move);
             }
@@ -556,25 +556,25 @@ namespace ValviLor.AutoMorpion
                 stateSinceLastChange = 20; // expire it
             }
             // Target may only be moved in the Debug, Aim, Move and Fire states.
-            if (screen.Input == PlayScreen.MInput.Left && 2 < (int)GetInputState())
+            if (screen.Input == PlayScreen.MInput.Left && InputState.GameOver < GetInputState())
             {
                 /*robustness*/    
                 if (Target.X <= TargetMin.X) { am.PlayCue(TargetNoLegal); return; }
                --Target.X;
             }
-            else if (screen.Input == PlayScreen.MInput.Right && 2 < (int)GetInputState())
+            else if (screen.Input == PlayScreen.MInput.Right && InputState.GameOver < GetInputState())
             {
                 /*robustness*/
                 if (TargetMax.X <= Target.X) { am.PlayCue(TargetNoLegal); return; }
                 ++Target.X;
             }
-            else if (screen.Input == PlayScreen.MInput.Up && 2 < (int)GetInputState())
+            else if (screen.Input == PlayScreen.MInput.Up && InputState.GameOver < GetInputState())
             {
                 /*robustness*/
                 if (Target.Y <= TargetMin.Y) { am.PlayCue(TargetNoLegal); return; }
                 --Target.Y;
             }
-            else if (screen.Input == PlayScreen.MInput.Down && 2 < (int)GetInputState())
+            else if (screen.Input == PlayScreen.MInput.Down && InputState.GameOver < GetInputState())
             {
                 /*robustness*/
                 if (TargetMax.Y <= Target.Y) { am.PlayCue(TargetNoLegal); return; }
@@ -654,7 +654,7 @@ namespace ValviLor.AutoMorpion
                 if (Moves.Count+6 < HighestMoves) 
 		{
                     HighestMoves = Moves.Count;
-                    GameID = DateTime.Now.Ticks / 10000;
+                    GameID = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 }
             }
             if (screen.Input == PlayScreen.MInput.Pause)

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 
-using Zc = ValviLor.AutoMorpion.Config;
 using SSR = SpriteSheetRuntime;
 
 namespace ValviLor.AutoMorpion {
@@ -126,8 +125,8 @@ namespace ValviLor.AutoMorpion {
 			FaceSheet = Game.Content.Load<SSR.SpriteSheet>("Textures/FacePics/FaceSheet");
 			am = GameLib.GameHelper.GetService<GameLib.Managers.AudioManager>(Game.Services);
 
-			FaceWhich = new int[200, 200];
-			FaceDelay = new int[200, 200];
+			FaceWhich = new int[PlayHost.BoardSize, PlayHost.BoardSize];
+			FaceDelay = new int[PlayHost.BoardSize, PlayHost.BoardSize];
 
 			random = GameLib.GameHelper.GetService<Random>(Game.Services);
 
@@ -161,14 +160,14 @@ namespace ValviLor.AutoMorpion {
 		void OnCDM(object sender, GameLib.Managers.ControllerDisconnectManager.ControllerDisconnectEventArgs e)
 		{
 			if(!e.connected) {
-				GameLib.ControllerDisconnectScreen dice 
+				GameLib.ControllerDisconnectScreen dcs 
 				  = new GameLib.ControllerDisconnectScreen(Game);
-				dice.Grab = e.playerIndex;
-				dice.Dink = Game.Content.Load<SoundEffect>(@"Sounds/FireUndo");
-				dice.OnLeavePress += (key, button) => { };
-				dice.OnClose += () => { };
+				dcs.Grab = e.playerIndex;
+				dcs.Dink = Game.Content.Load<SoundEffect>(@"Sounds/FireUndo");
+				dcs.OnLeavePress += (key, button) => { };
+				dcs.OnClose += () => { };
 
-				Game.Components.Add(dice);
+				Game.Components.Add(dcs);
 				}
 		}
 
@@ -246,10 +245,10 @@ namespace ValviLor.AutoMorpion {
 			// Position center of grid and find new offset
 			Point Move = CellLocation(host.Target.X, host.Target.Y);
 			Rectangle Safe = GameLib.DrawHelper.GetTitleSafeArea(GraphicsDevice);
-			Rectangle SwyStH = Safe;
+			Rectangle Trigger = Safe;
 			// The scroll trigger sits three cells inside the safe area, so the grid starts moving
 			// before the cursor reaches the edge.
-			SwyStH.Inflate(-Zc.CellSpacing * 3, -Zc.CellSpacing * 3);
+			Trigger.Inflate(-Config.CellSpacing * 3, -Config.CellSpacing * 3);
 			int moveF = 1;
 
 			// Scroll faster if new target is offscreen
@@ -271,21 +270,21 @@ namespace ValviLor.AutoMorpion {
 
 			// Center moves one cell and GridOffs takes the same amount in pixels, so the target's
 			// screen position does not change this frame; the slide above then moves it gradually.
-			if(Move.X < SwyStH.X) {
+			if(Move.X < Trigger.X) {
 				Center.X--;
-				GridOffs.X -= Zc.CellSpacing;
+				GridOffs.X -= Config.CellSpacing;
 				}
-			if(Move.Y < SwyStH.Y) {
+			if(Move.Y < Trigger.Y) {
 				Center.Y--; 
-				GridOffs.Y -= Zc.CellSpacing; 
+				GridOffs.Y -= Config.CellSpacing; 
 				}
-			if(SwyStH.X + SwyStH.Width < Move.X) { 
+			if(Trigger.X + Trigger.Width < Move.X) { 
 				Center.X++; 
-				GridOffs.X += Zc.CellSpacing; 
+				GridOffs.X += Config.CellSpacing; 
 				}
-			if(SwyStH.Y + SwyStH.Height < Move.Y) { 
+			if(Trigger.Y + Trigger.Height < Move.Y) { 
 				Center.Y++; 
-				GridOffs.Y += Zc.CellSpacing;
+				GridOffs.Y += Config.CellSpacing;
 				}
 			}
 
@@ -295,8 +294,7 @@ namespace ValviLor.AutoMorpion {
 			// the animation only runs during that phase, or if fewer than two crosses have been
 			// shown.
 			if(host.GetInputState() != PlayHost.InputState.Initial && InitialMovesAnimCount < 2) {
-				PlayHost service = GameLib.GameHelper.GetService<PlayHost>(Game.Services);
-				InitialMovesAnimCount = service.InitialMoveTotalCount;
+				InitialMovesAnimCount = host.InitialMoveTotalCount;
 				return;
 				}
 
@@ -309,7 +307,7 @@ namespace ValviLor.AutoMorpion {
 			if(InitialMovesAnimNextTime < 0) {
 				// Adding the interval instead of resetting keeps the average rate steady when a
 				// frame runs long.
-				InitialMovesAnimNextTime += Zc.TimeInitialMovesAnimInterval;
+				InitialMovesAnimNextTime += Config.TimeInitialMovesAnimInterval;
 				InitialMovesAnimCount ++;
 				}
 			}
@@ -353,10 +351,10 @@ namespace ValviLor.AutoMorpion {
 			// Grid cell to screen pixel: Center maps to the viewport middle shifted up-left by
 			// half a cell, then GridOffs is added for the slide.
 			Point Where = new Point(X - Center.X, Y - Center.Y);
-			Where.X *= Zc.CellSpacing;
-			Where.Y *= Zc.CellSpacing;
-			Where.X -= Zc.CellSpacing / 2;
-			Where.Y -= Zc.CellSpacing / 2;
+			Where.X *= Config.CellSpacing;
+			Where.Y *= Config.CellSpacing;
+			Where.X -= Config.CellSpacing / 2;
+			Where.Y -= Config.CellSpacing / 2;
 			Where.X += GraphicsDevice.Viewport.Width / 2;
 			Where.Y += GraphicsDevice.Viewport.Height / 2;
 			Where.X += GridOffs.X;
@@ -369,18 +367,18 @@ namespace ValviLor.AutoMorpion {
 			// returns.
 			Point Corner = CellLocation(X, Y);
 			return new Rectangle(
-				Corner.X - Zc.CellSpacing / 3, 
-				Corner.Y - Zc.CellSpacing / 3, 
-				Zc.CellSpacing * 2 / 3, 
-				Zc.CellSpacing * 2 / 3);
+				Corner.X - Config.CellSpacing / 3, 
+				Corner.Y - Config.CellSpacing / 3, 
+				Config.CellSpacing * 2 / 3, 
+				Config.CellSpacing * 2 / 3);
 			}
 
 		void DrawLines(GameTime gameTime) 
 		{
-			Color Color = Zc.ColorLines;
+			Color Color = Config.ColorLines;
 		
-			int GridWidth = Game.GraphicsDevice.Viewport.Width / Zc.CellSpacing;
-			int GridHeight = Game.GraphicsDevice.Viewport.Height / Zc.CellSpacing;
+			int GridWidth = Game.GraphicsDevice.Viewport.Width / Config.CellSpacing;
+			int GridHeight = Game.GraphicsDevice.Viewport.Height / Config.CellSpacing;
 			int GridLeft = Center.X - GridWidth / 2;
 			int GridTop = Center.Y - GridHeight / 2;
 
@@ -388,27 +386,26 @@ namespace ValviLor.AutoMorpion {
 			// slide never shows a bare edge.
 			for(int X = GridLeft - 3; X < GridLeft + GridWidth + 6; X ++) {
 				Point Where = CellLocation(X, GridTop - 3);
-				GameLib.DrawHelper.DrawRectangle(Where, 2, Game.GraphicsDevice.Viewport.Height + Zc.CellSpacing * 6, Color, batch);
+				GameLib.DrawHelper.DrawRectangle(Where, 2, Game.GraphicsDevice.Viewport.Height + Config.CellSpacing * 6, Color, batch);
 				}
 
 			for(int Y = GridTop - 3; Y < GridTop + GridHeight + 6; Y ++) {
 				Point Where = CellLocation(GridLeft - 3, Y);
-				GameLib.DrawHelper.DrawRectangle(Where, Game.GraphicsDevice.Viewport.Width + Zc.CellSpacing * 6, 2, Color, batch);
+				GameLib.DrawHelper.DrawRectangle(Where, Game.GraphicsDevice.Viewport.Width + Config.CellSpacing * 6, 2, Color, batch);
 				}
 			}
 
 		void DrawInitialMoves(GameTime gameTime) 
 		{
-			Color Color = Zc.ColorInitialMove;
+			Color Color = Config.ColorInitialMove;
 			
 			// Board cells with Score 255 are taken as initial crosses; only the first
 			// InitialMovesAnimCount of them in column order are drawn, which reveals the cross
 			// animation one at a time.
 			for(int left = 0, X = 0; 
-				X < 200 && left < InitialMovesAnimCount; X++) {
-				for(int Y = 0; Y < 200 && left < InitialMovesAnimCount; Y++) {
-					if(host.Board[X, Y].Score == 255) {
-						Point Where = CellLocation(X, Y);
+				X < PlayHost.BoardSize && left < InitialMovesAnimCount; X++) {
+				for(int Y = 0; Y < PlayHost.BoardSize && left < InitialMovesAnimCount; Y++) {
+					if(host.Board[X, Y].Score == PlayHost.InitialScore) {
 						Rectangle Size = CellSquare(X, Y);
 						batch.Draw(InitialMovesImage, Size, null, new Color(Color, Alpha), 0, Vector2.Zero, SpriteEffects.None, 0.9f);
 						left ++;
@@ -422,10 +419,10 @@ namespace ValviLor.AutoMorpion {
 			Color Color;
 			float Pulse = (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds)/2 + 0.5f;
 			if(0 < host.TargetLegalMoveCount) {
-				Color = Color.Lerp(Zc.ColorTargetGood1, Zc.ColorTargetGood2, Pulse);
+				Color = Color.Lerp(Config.ColorTargetGood1, Config.ColorTargetGood2, Pulse);
 				}
 			else {
-				Color = Color.Lerp(Zc.ColorTargetBad1, Zc.ColorTargetBad2, Pulse);
+				Color = Color.Lerp(Config.ColorTargetBad1, Config.ColorTargetBad2, Pulse);
 				}
 			Color = new Color(Color, Alpha);
 			Rectangle Size = CellSquare(host.Target.X, host.Target.Y);
@@ -443,7 +440,7 @@ namespace ValviLor.AutoMorpion {
 			float Fade = MathHelper.Clamp(SinceLastInput / 10f - 2f, 0, 1);
 			Fade *= Alpha;
 
-			Color Color = new Color(Zc.ColorLegal, Fade);
+			Color Color = new Color(Config.ColorLegal, Fade);
 			foreach(PlayHost.Move M in host.Legal) {
 				Rectangle Corners = CellSquare(M.X, M.Y);
 				batch.Draw(LegalImage, Corners, Color);
@@ -459,12 +456,12 @@ namespace ValviLor.AutoMorpion {
 			if(host.GetInputState() != PlayHost.InputState.Debug) {
 				if(host.GetInputState(out SinceLastInput) != PlayHost.InputState.Aim) {
 					// Leaving aim arms a full delay before twinkling begins again.
-					TwinkleDelay = Zc.TwinkleTime; // skip waittime 
+					TwinkleDelay = Config.TwinkleTime; // skip waittime 
 					return;
 					}
 
 				TwinkleDelay -= (float)gameTime.ElapsedGameTime.TotalSeconds;
-				if(Zc.TwinkleTime < SinceLastInput)	// reset waittime after long idle
+				if(Config.TwinkleTime < SinceLastInput)	// reset waittime after long idle
 					TwinkleDelay = 0;
 				if(0 < TwinkleDelay) return; // still waiting
 				}
@@ -477,7 +474,7 @@ namespace ValviLor.AutoMorpion {
 			// of idle time; multiplying by 101 scatters the order. The modulus is one more than
 			// the move count, so one slot in each cycle shows no move. Example: 3 moves, step 1
 			// gives 101 % 4 = 1, step 2 gives 202 % 4 = 2.
-			int Twinkle = ((int)(SinceLastInput / Zc.TwinkleSpeed) * 101) % (1 + host.TargetLegalMoveCount);
+			int Twinkle = ((int)(SinceLastInput / Config.TwinkleSpeed) * 101) % (1 + host.TargetLegalMoveCount);
 
 				// all direction options
 			if(Twinkle < host.TargetLegalMoveCount) { 
@@ -489,7 +486,7 @@ namespace ValviLor.AutoMorpion {
 					// index is never reached M stays a default Move.
 					if(left++ == Twinkle) M = L;
 					}
-				DrawOneMove(gameTime, M, LegalImage, new Color(Zc.ColorLegal, Alpha));
+				DrawOneMove(gameTime, M, LegalImage, new Color(Config.ColorLegal, Alpha));
 				}
 			}
 
@@ -498,13 +495,13 @@ namespace ValviLor.AutoMorpion {
 			float SinceLastInput;
 			if(host.GetInputState(out SinceLastInput) != PlayHost.InputState.Fire) return;
 			if(host.TargetLegalMoveCount == 0) return;
-			DrawOneMove(gameTime, host.TargetLegalMove, ScoreImage, new Color(Zc.ColorFire, Alpha));
+			DrawOneMove(gameTime, host.TargetLegalMove, ScoreImage, new Color(Config.ColorFire, Alpha));
 			}
 
 		void DrawFinishedMoves(GameTime gameTime) {
 			// Draw the in-between lines first so all the faces are drawn on top
 			foreach(PlayHost.Move M in host.Moves) 
-				DrawOneMove(gameTime, M, null, new Color(Zc.ColorScore, Alpha));
+				DrawOneMove(gameTime, M, null, new Color(Config.ColorScore, Alpha));
 			// Draw the faces on top of the already laid in-between lines
 			foreach(PlayHost.Move M in host.Moves)
 				DrawOneFace(gameTime, M, new Color(Color.White, Alpha));
@@ -526,8 +523,8 @@ namespace ValviLor.AutoMorpion {
 			// fade in from hudfade
 			float ScreenFade = MathHelper.Clamp(HudNoMovesTime / 3 - 0.2f, 0, 1);
 
-			Color HudColor = new Color(Zc.ColorHud, HudFade * Alpha);
-			Color ScreenColor = new Color(Zc.ColorHud, ScreenFade * Alpha);
+			Color HudColor = new Color(Config.ColorHud, HudFade * Alpha);
+			Color ScreenColor = new Color(Config.ColorHud, ScreenFade * Alpha);
 
 			Rectangle Safe = GameLib.DrawHelper.GetTitleSafeArea(GraphicsDevice);
 
