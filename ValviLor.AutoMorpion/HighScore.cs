@@ -160,12 +160,12 @@ namespace ValviLor.AutoMorpion
 				Scores.Add(newGame);
 			}
 			// Get all games of this variant
-			var myEntries = from score in Scores
+			var variantEntries = from score in Scores
 					where score.GameVariant == thisGame.GameVariant
 					orderby score.MoveCount, score.SecondsGame descending
 					select score;
 			// Get this player's games of this variant
-			var otherEntries = from score in myEntries
+			var playerEntries = from score in variantEntries
 					where (score.GamerTag == null)||(score.GamerTag == thisGame.GamerTag)
 					orderby score.MoveCount, score.SecondsGame descending
 					select score;
@@ -174,22 +174,20 @@ namespace ValviLor.AutoMorpion
 			// and include me twice so I can't be locked out of the HighScore
 			long kick1 = 0;
 			long kick2 = 0;
-			// myEntries and otherEntries are lazy queries, so each Count() re-reads Scores as it
+			// variantEntries and playerEntries are lazy queries, so each Count() re-reads Scores as it
 			// is at that moment. When both caps are exceeded, this player's lowest-move game
 			// (first in ascending order) is marked for removal.
-			if (MaxAnyone < myEntries.Count() && 
-				MaxMine < otherEntries.Count())
+			if (MaxAnyone < variantEntries.Count() && 
+				MaxMine < playerEntries.Count())
 			{
-				Entry oe1 = otherEntries.First();
-				kick1 = oe1.GameID;
+				kick1 = playerEntries.First().GameID;
 			}
 			// Only when both counts exceed their caps by two is the second lowest also taken; e.g.
 			// 12 variant entries with 5 of this player's removes two, 11 with 4 removes one.
-			if (MaxAnyone < myEntries.Count()-1 && 
-				MaxMine < otherEntries.Count()-1)
+			if (MaxAnyone < variantEntries.Count()-1 && 
+				MaxMine < playerEntries.Count()-1)
 			{
-				Entry oe2 = otherEntries.ElementAt(1);
-				kick2 = oe2.GameID;
+				kick2 = playerEntries.ElementAt(1).GameID;
 			}
 			// Kicks are removed only after both are chosen, since removing earlier would change
 			// what the lazy queries return. A GameID of 0 is treated as "no kick".
@@ -236,11 +234,11 @@ namespace ValviLor.AutoMorpion
 		public NewHighScore Update()
 		{
 			// Add eligible game to HighScore registry
-			PlayHost game = GameHelper.GetService<PlayHost>(Game.Services);
-			if (game == null)
+			PlayHost host = GameHelper.GetService<PlayHost>(Game.Services);
+			if (host == null)
 				return NewHighScore.Boring;
 
-			PlayHost.SaveStruct thisGame = game.PlaySave();
+			PlayHost.SaveStruct thisGame = host.PlaySave();
 			return Update(thisGame);
 		}
 
@@ -297,7 +295,7 @@ namespace ValviLor.AutoMorpion
 			int inx = 0; // needed by closure inside the LINQ
 			// Unlike Update's trimming, this lists all variants, highest move count first, ties
 			// broken by fewer seconds.
-			var template = (from score in Scores
+			return (from score in Scores
 							orderby score.MoveCount descending, 
 								score.SecondsGame
 							select string.Format(
@@ -312,7 +310,6 @@ namespace ValviLor.AutoMorpion
 								score.GameVariant,
 								score.SavedTime.GetDateTimeFormats('d')[0],
 								++inx)).ToArray();
-			return template;
 		}
 		#endregion
 

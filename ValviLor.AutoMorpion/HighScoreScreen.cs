@@ -56,12 +56,12 @@ namespace ValviLor.AutoMorpion
 
             var dat = hs.AsStrings();
 
-            var man = GameHelper.GetService<GuideManager>(Game.Services);
+            var gm = GameHelper.GetService<GuideManager>(Game.Services);
             // With no scores, the single entry tells apart trial mode without storage, no storage
             // device, and no saved scores.
             if (dat == null || dat.Count() == 0)
             {
-                if (man.GetStorageDevice(null) == null)
+                if (gm.GetStorageDevice(null) == null)
                 {
                     if (Guide.IsTrialMode)
                     {

@@ -84,9 +84,9 @@ namespace ValviLor.AutoMorpion
 					using( FileStream target = File.Open( file, FileMode.Open ) )
 					{
 						XmlSerializer xss = new XmlSerializer( typeof( PlayHost.SaveStruct ) );
-						PlayHost.SaveStruct sfirst = (PlayHost.SaveStruct)xss.Deserialize( target );
+						PlayHost.SaveStruct saved = (PlayHost.SaveStruct)xss.Deserialize( target );
 						target.Close( );
-						return sfirst;
+						return saved;
 
 					}
 				}
@@ -102,7 +102,7 @@ namespace ValviLor.AutoMorpion
 		{
 			GuideManager gm = GameHelper.GetService<GuideManager>( game.Services );
 			if( gm == null || gm.GetStorageDevice( pi ) == null ) return null;
-			List<PlayHost.SaveStruct> couple = new List<PlayHost.SaveStruct>( 50 );
+			List<PlayHost.SaveStruct> saves = new List<PlayHost.SaveStruct>( 50 );
 			try
 			{
 				using( StorageContainer sc = gm.OpenSC( pi, ContainerName ) )
@@ -123,8 +123,8 @@ namespace ValviLor.AutoMorpion
 								using( FileStream target = File.Open( Path.Combine( sc.Path, filename ), FileMode.Open ) )
 								{
 									XmlSerializer xss = new XmlSerializer( typeof( PlayHost.SaveStruct ) );
-									PlayHost.SaveStruct sfirst = (PlayHost.SaveStruct)xss.Deserialize( target );
-									couple.Add( sfirst );
+									PlayHost.SaveStruct saved = (PlayHost.SaveStruct)xss.Deserialize( target );
+									saves.Add( saved );
 									target.Close( );
 								}
 							}
@@ -149,7 +149,7 @@ namespace ValviLor.AutoMorpion
 				return null;
 			}
 			// Returns an empty array when the container is null, but null when opening it throws.
-			return couple.ToArray( );
+			return saves.ToArray( );
 		}
 	}
 }

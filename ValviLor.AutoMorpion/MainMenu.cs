@@ -36,10 +36,10 @@ namespace ValviLor.AutoMorpion
                 }
                 else
                 {
-                    var dm = GameHelper.GetService<GuideManager>(g.Services);
+                    var gm = GameHelper.GetService<GuideManager>(g.Services);
                     // Storage cancels from earlier prompts are cleared so the storage prompt added
                     // below is asked again.
-                    dm.ClearStorageCancels();
+                    gm.ClearStorageCancels();
                     g.Components.Add(new StandardLoadScreen(g)
                     {
                         DoLoadSelect = (gg, sls) =>
@@ -90,8 +90,8 @@ namespace ValviLor.AutoMorpion
         /// </summary>
         public static void LoadMainMenu(Game g, params IGameComponent[] extras)
         {
-            var game = GameHelper.GetService<PlayHost>(g.Services);
-            if (game != null) game.Dispose();
+            var host = GameHelper.GetService<PlayHost>(g.Services);
+            if (host != null) host.Dispose();
 
             BackgroundScreen.CloseAll(g);
             g.Components.Add(new MenuBackground(g));

@@ -41,7 +41,7 @@ namespace ValviLor.AutoMorpion
                 return;
             // The result is not kept; the call only matters for whatever loading does as a side
             // effect.
-            StandardGameOptions sgo = StandardGameOptions.LoadXml<StandardGameOptions>(Game, null);
+            StandardGameOptions.LoadXml<StandardGameOptions>(Game, null);
         }
 
         public void DoVolume(object sender, PlayerIndexEventArgs e)

@@ -146,12 +146,11 @@ namespace ValviLor.AutoMorpion
 				SpriteFont sf = Game.Content.Load<SpriteFont>( GameLib.Config.UIFontName.ErrorMsg );
 				SpriteBatch sb = new SpriteBatch( GraphicsDevice );
 				Texture2D gradient = Game.Content.Load<Texture2D>( "UtilityImages/Gradient" );
-				Texture2D whitepixel = Game.Content.Load<Texture2D>( "UtilityImages/WhitePixel" );
 				Vector2 ssf = sf.MeasureString( Texts.PauseHighScores );
 				Vector2 fs = new Vector2( vp.Width, vp.Height );
 				Vector2 pos = ( fs - ssf ) / 2;
-				Point cm = new Point( 32, 16 );
-				Rectangle fill = new Rectangle( (int)pos.X - cm.X, (int)pos.Y - cm.Y, (int)ssf.X + cm.X * 2, (int)ssf.Y + cm.Y * 2 );
+				Point margin = new Point( 32, 16 );
+				Rectangle fill = new Rectangle( (int)pos.X - margin.X, (int)pos.Y - margin.Y, (int)ssf.X + margin.X * 2, (int)ssf.Y + margin.Y * 2 );
 				sb.Begin( SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, DrawHelper.SSM );
 				sb.Draw( gradient, fill, Color.White );
 				sb.DrawString( sf, Texts.PauseHighScores, pos, Color.White );

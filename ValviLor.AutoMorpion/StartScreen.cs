@@ -57,8 +57,7 @@ namespace ValviLor.AutoMorpion
 
         public override void Update(GameTime gameTime)
         {
-            TimeSpan ts = gameTime.TotalGameTime;
-            float now = (float)ts.TotalSeconds;
+            float now = (float)gameTime.TotalGameTime.TotalSeconds;
             float interval = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             base.Update(gameTime);
