@@ -41,7 +41,7 @@ namespace ValviLor.GameLib.Managers
 
         public override void Update(GameTime gameTime)
         {
-            Vector2 currlVib = Vector2.Zero;
+            Vector2 p0lVib = Vector2.Zero;
             Vector2 p1lVib = Vector2.Zero;
             Vector2 p2lVib = Vector2.Zero;
             Vector2 p3lVib = Vector2.Zero;
@@ -67,8 +67,8 @@ namespace ValviLor.GameLib.Managers
                 switch (Vibrations[i].player)
                 {
                     case PlayerIndex.One:
-                        currlVib.X += Vibrations[i].leftMotor;
-                        currlVib.Y += Vibrations[i].rightMotor;
+                        p0lVib.X += Vibrations[i].leftMotor;
+                        p0lVib.Y += Vibrations[i].rightMotor;
                         break;
                     case PlayerIndex.Two:
                         p1lVib.X += Vibrations[i].leftMotor;
@@ -88,7 +88,7 @@ namespace ValviLor.GameLib.Managers
             }
             // All four pads are set every frame, so a pad with no live events is driven to zero
             // rather than left at its last value.
-            GamePad.SetVibration(PlayerIndex.One, currlVib.X, currlVib.Y);
+            GamePad.SetVibration(PlayerIndex.One, p0lVib.X, p0lVib.Y);
             GamePad.SetVibration(PlayerIndex.Two, p1lVib.X, p1lVib.Y);
             GamePad.SetVibration(PlayerIndex.Three, p2lVib.X, p2lVib.Y);
             GamePad.SetVibration(PlayerIndex.Four, p3lVib.X, p3lVib.Y);
