@@ -187,35 +187,35 @@ namespace ValviLor.GameLib.Managers
 
         public void AddExplosion2D(Vector2 position, Size size)
         {
-            int num;
+            int count;
             float sz;
             float age;
             SoundEffect efx;
             switch (size)
             {
                 case Size.Small:
-                    num = 3;
+                    count = 3;
                     sz =10f;
                     age = 0.3f;
                     efx = small;
                     break;
 
                 case Size.Medium:
-                    num = 6;
+                    count = 6;
                     sz = 50f;
                     age = 0.9f;
                     efx = medium;
                     break;
 
                 case Size.Large:
-                    num = 10;
+                    count = 10;
                     sz = 80f;
                     age = 2.0f;
                     efx = large;
                     break;
 
                 case Size.LargeClatter:
-                    num = 12;
+                    count = 12;
                     sz = 100f;
                     age = 2.0f;
                     efx = largeClatter;
@@ -225,7 +225,7 @@ namespace ValviLor.GameLib.Managers
                     throw new ArgumentException("Bad size?");
                     
             }
-            for (int i = 0; i < num; ++i)
+            for (int i = 0; i < count; ++i)
                 Particles2D.Add(new Particle2D(position, sz, age, prng, tex2D));
             // Particles are still added when no AudioManager service is present; only the sound is
             // skipped.
