@@ -65,7 +65,6 @@ namespace ValviLor.GameLib
         /// </summary>
         public override void Initialize()
         {
-            this.screen = this.Game.GraphicsDevice;
             base.Initialize();
         }
 
